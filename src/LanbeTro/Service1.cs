@@ -178,7 +178,7 @@ namespace LanbeTro
             
             // Heartbeat written on every pass, before the query, so it still moves when the query
             // fails.
-            RegistroRegedit.Escribir("FE_Activo", DateTime.Now.ToString());
+            InstallerLanbeTro.Escribir("FE_Activo", DateTime.Now.ToString());
             
             try
             {
@@ -390,7 +390,7 @@ namespace LanbeTro
                     if (Respuesta.NumError == 0) Respuesta.DescripcionBF  = "Generado CFD, Factura:" + NumFactura.ToString() + " Serie:" + NumSerie.ToString();
                     // The timestamp is written after the call whatever NumError returns. It
                     // records activity, not success.
-                    RegistroRegedit.Escribir("FE_GeneraCFD", DateTime.Now.ToString());
+                    InstallerLanbeTro.Escribir("FE_GeneraCFD", DateTime.Now.ToString());
                     break;
                 case "CancelaCFD":
                     NumFactura = int.Parse(e.Argument.ToString().Split(',')[1]);
@@ -402,7 +402,7 @@ namespace LanbeTro
                     TipoComprobante = e.Argument.ToString().Split(',')[7];
                     Respuesta = llamada_ClasseVellaro.CancelaCFD(NumFactura, NumSerie, NumTransaccion, buzonFiscal, timbreFiscal,metodoTF,TipoComprobante);
                     if (Respuesta.NumError == 0) Respuesta.DescripcionBF  = "Cancelado CFD, Factura:" + NumFactura.ToString() + " Serie:" + NumSerie.ToString();
-                    RegistroRegedit.Escribir("FE_CancelaCFD", DateTime.Now.ToString());
+                    InstallerLanbeTro.Escribir("FE_CancelaCFD", DateTime.Now.ToString());
                     break;
                 case "ImprimirCFDTicket":
                     NumFactura = int.Parse(e.Argument.ToString().Split(',')[1]);
@@ -414,7 +414,7 @@ namespace LanbeTro
                     TipoComprobante = e.Argument.ToString().Split(',')[7];
                     Respuesta = llamada_ClasseVellaro.ImprimirCFDTicket(NumFactura, NumSerie, NumTransaccion, buzonFiscal, timbreFiscal,metodoTF,TipoComprobante);
                     if (Respuesta.NumError == 0) Respuesta.DescripcionBF  = "Imprimiendo CFD en Ticket, Factura:" + NumFactura.ToString() + " Serie:" + NumSerie.ToString();
-                    RegistroRegedit.Escribir("ImprimirCFDTicket", DateTime.Now.ToString());
+                    InstallerLanbeTro.Escribir("ImprimirCFDTicket", DateTime.Now.ToString());
                     break;
                 case "GeneraReporteMensual":
                     break;
@@ -439,7 +439,7 @@ namespace LanbeTro
             x.ClasseVellaro llamada_ClasseVellaro = new x.ClasseVellaro();
             RespuestaCorreos = llamada_ClasseVellaro.EnviarCFD(NumFactura, NumSerie, NumTransaccion, TipoComprobante);
             if (RespuestaCorreos.NumError == 0) RespuestaCorreos.DescripcionBF = "Enviado CFD, Factura:" + NumFactura.ToString() + " Serie:" + NumSerie.ToString();
-            RegistroRegedit.Escribir("FE_EnviarCFD", DateTime.Now.ToString());
+            InstallerLanbeTro.Escribir("FE_EnviarCFD", DateTime.Now.ToString());
         }
 
         /// <summary>

@@ -4,8 +4,6 @@ namespace Vellaro_Comprobante_Fiscal_Digital {
     using System.Diagnostics;
     using System.Xml;
     using ThoughtWorks.QRCode.Codec;
-    using ThoughtWorks.QRCode.Codec.Data;
-    using ThoughtWorks.QRCode.Codec.Util;
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 
-namespace Vellaro
+namespace x
 {
     partial class ClasseVellaro
     {

@@ -8,7 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using ThoughtWorks.QRCode.Codec;
 using System.Xml.Schema;
 
-namespace vellaro
+namespace x
 {
 	partial class ClasseVellaro
 	{

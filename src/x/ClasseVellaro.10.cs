@@ -1,6 +1,6 @@
 using System;
+using Vellaro_Comprobante_Fiscal_Digital;
 using CFDi;
-using Pack;
 using System.Data;
 using System.IO;
 using System.Xml.Serialization;
@@ -11,14 +11,14 @@ using ThoughtWorks.QRCode.Codec;
 
 namespace x
 {
-    internal partial class ClasseVellaro
+    public partial class ClasseVellaro
     {
         /// <summary>
         /// Builds the DataSet a print report binds to, with one table per invoice section. Each
         /// table holds one invoice, so every *_Id and *_id column is set to 1 to link child rows to
         /// their parent.
         /// </summary>
-        protected DataSet CreateDataSourcei(Comprobante Comprobante, bool BuzonFiscal)
+        protected DataSet CreateDataSourcei(CFDi.Comprobante Comprobante, bool BuzonFiscal)
         {
             AddendaFEC addendaFEC = new AddendaFEC();
             AddendaBuzonFiscalType AddendaBuzonFiscalType = new AddendaBuzonFiscalType();
@@ -274,7 +274,7 @@ namespace x
 
             // Collects the issuer's tax regimes into a single comma-separated column.
             Row[22] = "";
-            foreach (ComprobanteEmisorRegimenFiscal CER in Comprobante.Emisor.RegimenFiscal)
+            foreach (CFDi.ComprobanteEmisorRegimenFiscal CER in Comprobante.Emisor.RegimenFiscal)
             {
                 if (Row[22] != (object)"")
                     Row[22] += ",";

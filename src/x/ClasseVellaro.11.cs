@@ -4,17 +4,8 @@ using System.Data.SqlClient;
 
 namespace x
 {
-    class ClasseVellaro
+    partial class ClasseVellaro
     {
-        /// <summary>
-        /// These command, parameter and connection fields are shared and replaced on every call, so
-        /// an instance can run only one call at a time.
-        /// </summary>
-        private SqlParameter objParam;
-        private SqlCommand objCmd;
-        private SqlConnection objConn;
-        private string strConn;
-        private RespuestaFuncion Respuesta;
         /// <summary>
         /// Builds the dataset for the movement report of one invoice. It does not open objConn, so
         /// the connection must already be open. Only the "Movimientos" table is added to the

@@ -16,7 +16,7 @@ namespace x
     using System.Xml.Schema;
     using System.Xml.Serialization;
 
-    internal partial class ClasseVellaro
+    public partial class ClasseVellaro
     {
         /// <summary>
         /// Writes the invoice XML and records the result. The file name is emitter RFC, "S" plus

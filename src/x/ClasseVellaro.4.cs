@@ -8,18 +8,15 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
-using CFDv3Soap;
 using System.Xml.Schema;
 using CrystalDecisions.CrystalReports.Engine;
 using System.Web;
-using LibreriaNETCFDi.com.isolutions.facturacion.emision.cfdi;
-using com.isolutions.xmlsec;
 using CrystalDecisions.Shared;
 using ThoughtWorks.QRCode.Codec;
 
 namespace x
 {
-    internal partial class ClasseVellaro
+    public partial class ClasseVellaro
     {
         /// <summary>
         /// Serializes a CFDi comprobante to a fixed temp file and validates it against cfdv32.xsd

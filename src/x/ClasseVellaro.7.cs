@@ -1,4 +1,5 @@
 using System;
+using Vellaro_Comprobante_Fiscal_Digital;
 using System.IO;
 using System.Data.SqlClient;
 using System.Data;

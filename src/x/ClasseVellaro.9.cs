@@ -1,4 +1,5 @@
 using System;
+using Vellaro_Comprobante_Fiscal_Digital;
 using System.Xml.Serialization;
 using System.Data;
 using System.IO;
@@ -9,8 +10,6 @@ using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
 
 using ThoughtWorks.QRCode.Codec;
-using ThoughtWorks.QRCode.Codec.Data;
-using ThoughtWorks.QRCode.Codec.Util;
 using System.Security.Cryptography;
 using LanbeTro;
 
