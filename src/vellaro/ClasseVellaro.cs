@@ -384,8 +384,8 @@ namespace x
 				try
 				{
 					BuzonFiscalCorporativoWS ServicioWS = new BuzonFiscalCorporativoWS();
-					ServicioWS.Url = "Configuracion.UrlWS";
-					X509Certificate CertificadoCliente = new X509Certificate("Configuracion.RutaCertificado", Configuracion.PassCertificado);
+					ServicioWS.Url = Configuracion.UrlWS;
+					X509Certificate CertificadoCliente = new X509Certificate(Configuracion.RutaCertificado, Configuracion.PassCertificado);
 					ServicioWS.ClientCertificates.Add(CertificadoCliente);
 
 					DateTime Inicio = DateTime.Now;

@@ -448,7 +448,7 @@ namespace x
                 SE.ExpedidoColonia = sdr["ExpedidoColonia"].ToString().Trim();
                 SE.ExpedidoEstado = sdr["ExpedidoEstado"].ToString().Trim();
                 SE.ExpedidoMunicipio = sdr["ExpedidoMunicipio"].ToString().Trim();
-                SE.ProveedorCFDi = sdr["ExpedidoMunicipio"].ToString().Trim();
+                SE.ProveedorCFDi = sdr["ProveedorCFDi"].ToString().Trim();
                 SE.urlWS = sdr["urlWS"].ToString().Trim();
                 SE.Usuario = sdr["Usuario"].ToString().Trim();
                 SE.Clave = Configuracion.ConvertToSTR(sdr["Clave"].ToString().Trim());

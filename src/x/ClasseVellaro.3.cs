@@ -136,10 +136,7 @@ namespace x
                             requestTimbradoCFD.InfoBasica.Serie = Comprobante.serie;
                             requestTimbradoCFD.RefID = RefID;
                             timbradoWS.Url = serieElectronica.urlWS;
-                            // The certificate path is passed as the literal text
-                            // "Configuracion.RutaCertificado", not the value of that setting, so
-                            // the file loaded is whatever that literal names.
-                            X509Certificate miCertificado = new X509Certificate("Configuracion.RutaCertificado", Configuracion.PassCertificado);
+                            X509Certificate miCertificado = new X509Certificate(Configuracion.RutaCertificado, Configuracion.PassCertificado);
                             timbradoWS.ClientCertificates.Add(miCertificado);
 
                             Configuracion.CargarError("TimbrandoCFD", "INFO", "Empezando a consumir WS, TF", false);
@@ -761,9 +758,9 @@ namespace x
             string xml = "";
             xml = reader.ReadToEnd();
             reader.Close();
-            // OpenOrCreate does not truncate the file. This works because the rewritten text is
-            // never shorter than what was serialized.
-            FileStream stream = new FileStream(@"C:\temp\ValidandoFactura.xml", FileMode.OpenOrCreate, FileAccess.Write);
+            // Create truncates the file: the rewritten text is two characters shorter, which the
+            // longer Windows line end made up for only there.
+            FileStream stream = new FileStream(@"C:\temp\ValidandoFactura.xml", FileMode.Create, FileAccess.Write);
             StreamWriter writer2 = new StreamWriter(stream);
             writer2.WriteLine(xml.Replace("xmlns:schemaLocation", "xsi:schemaLocation"));
             writer2.Close();

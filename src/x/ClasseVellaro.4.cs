@@ -60,14 +60,13 @@ namespace x
             string Cadena1 = "";
             Cadena1 = lector1.ReadToEnd();
             lector1.Close();
-            FileStream Escritura1 = new FileStream(@"C:\temp\ValidandoFacturai.xml", FileMode.OpenOrCreate, 
+            FileStream Escritura1 = new FileStream(@"C:\temp\ValidandoFacturai.xml", FileMode.Create, 
                 FileAccess.Write);
             StreamWriter Stream1 = new StreamWriter(Escritura1);
             // The serializer emits schemaLocation as a declared namespace prefix
             // ("xmlns:schemaLocation"); rewriting it to "xsi:schemaLocation" turns it into the
-            // schema-location attribute under the xsi prefix added above. FileMode.OpenOrCreate
-            // does not truncate, so this relies on the rewritten text being at least as long as
-            // the original.
+            // schema-location attribute under the xsi prefix added above. FileMode.Create
+            // truncates, as the rewritten text is shorter than the original.
             Stream1.WriteLine(Cadena1.Replace("xmlns:schemaLocation", "xsi:schemaLocation"));
             Stream1.Close();
 
@@ -659,11 +658,11 @@ namespace x
                     // The path is rebuilt by splitting on "-". A folder or file name that already
                     // contains "-" is split there too, so the rebuilt folder only equals the real
                     // one when names have no hyphens.
-                    string Cadena0 = Archivo.Replace("\\", "-");
+                    string Cadena0 = Archivo.Replace(Path.DirectorySeparatorChar.ToString(), "-");
                     string Carpeta = "";
                     string[] CadenaC = Cadena0.Split('-');
                     Array.Resize<string>(ref CadenaC, CadenaC.Length - 1);
-                    foreach (string ele in CadenaC) Carpeta = Carpeta + ele + @"\";
+                    foreach (string ele in CadenaC) Carpeta = Carpeta + ele + Path.DirectorySeparatorChar;
                     // Plain text replace: every occurrence of RutaXML in the path is redirected,
                     // not only the leading one.
                     Carpeta = Carpeta.Replace(Configuracion.RutaXML, Configuracion.RutaXML + "X");

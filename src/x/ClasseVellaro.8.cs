@@ -67,7 +67,7 @@ namespace x
 
                 // The XML folder is RutaXML plus a year-month subfolder with the month padded to
                 // two digits. For example, month 5 gives the suffix "05".
-                PathArchivoXML = Configuracion.RutaXML + "\\" + FechaEmision.Year.ToString() + FechaEmision.Month.ToString().PadLeft(2, '0') + "\\"; 
+                PathArchivoXML = Configuracion.RutaXML + System.IO.Path.DirectorySeparatorChar + FechaEmision.Year.ToString() + FechaEmision.Month.ToString().PadLeft(2, '0') + System.IO.Path.DirectorySeparatorChar; 
 
                     //validar si no existen el path para almacenar los archivos si no existen crearlos
                     if (!System.IO.Directory.Exists(Configuracion.RutaXML)) System.IO.Directory.CreateDirectory(Configuracion.RutaXML); 
@@ -110,7 +110,7 @@ namespace x
 
                     // The file is written a second time with the patched text. It is reopened for
                     // writing only after the reader above has been closed.
-                    entrada = new System.IO.FileStream(NombreArchivoXML, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write); 
+                    entrada = new System.IO.FileStream(NombreArchivoXML, System.IO.FileMode.Create, System.IO.FileAccess.Write); 
                     escritura = new System.IO.StreamWriter(entrada);
                     // XmlSerializerNamespaces can only declare prefixes, so the schema location
                     // goes in as a fake "schemaLocation" prefix. This text replace turns the
@@ -293,7 +293,7 @@ namespace x
             {
                 DateTime FechaEmision = Comprobante.fecha; 
                 string PathArchivoXML;
-                PathArchivoXML = Configuracion.RutaXML + "\\" + FechaEmision.Year.ToString() + FechaEmision.Month.ToString().PadLeft(2, '0') + "\\";
+                PathArchivoXML = Configuracion.RutaXML + System.IO.Path.DirectorySeparatorChar + FechaEmision.Year.ToString() + FechaEmision.Month.ToString().PadLeft(2, '0') + System.IO.Path.DirectorySeparatorChar;
                     
                 //validar si no existen el path para almacenar los archivos si no existen crearlos
                 if (!System.IO.Directory.Exists(Configuracion.RutaXML)) System.IO.Directory.CreateDirectory(Configuracion.RutaXML);
@@ -484,9 +484,9 @@ namespace x
                     DateTime FechaComprobante = TimbreFiscal ? ComproTimbreFiscal.fecha : Compro.fecha;
                     NombreCarpeta = FechaComprobante.Year.ToString() + FechaComprobante.Month.ToString().PadLeft(2, '0');
 
-                    if (!System.IO.Directory.Exists(Configuracion.RutaPDF + "\\" + NombreCarpeta)) System.IO.Directory.CreateDirectory(Configuracion.RutaPDF + "\\" + NombreCarpeta); 
+                    if (!System.IO.Directory.Exists(Configuracion.RutaPDF + System.IO.Path.DirectorySeparatorChar + NombreCarpeta)) System.IO.Directory.CreateDirectory(Configuracion.RutaPDF + System.IO.Path.DirectorySeparatorChar + NombreCarpeta); 
 
-                    Report.ExportToDisk(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat, Configuracion.RutaPDF + "\\" + NombreCarpeta + "\\" + PathDestinoArchivoPDF);
+                    Report.ExportToDisk(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat, Configuracion.RutaPDF + System.IO.Path.DirectorySeparatorChar + NombreCarpeta + System.IO.Path.DirectorySeparatorChar + PathDestinoArchivoPDF);
                     Report.Close(); 
                     Report = null;
                     Compro = null;

@@ -61,9 +61,9 @@ namespace x
             while (drConfig.Read())
             {
                 // Keys are trimmed and matched case-insensitively, unknown keys are ignored, and a
-                // repeated key keeps its last value. URLWS, RUTACERTIFICADO, USUARIOWS and PASSWS
-                // are written by GuardarConfiguraciones but have no case here. CODIGOPRODUCTO and
-                // MONEDAS are read here but not written there.
+                // repeated key keeps its last value. USUARIOWS and PASSWS are written by
+                // GuardarConfiguraciones but have no case here. CODIGOPRODUCTO and MONEDAS are
+                // read here but not written there.
                 switch (drConfig["Variable"].ToString().Trim().ToUpper())
                 {
                     // The leading digit is part of the key and must match the name written in
@@ -93,6 +93,12 @@ namespace x
                         {
                             Configuracion.CargarError("", "", "Ruta PDF no es Valida", true);
                         }
+                        break;
+                    case "URLWS":
+                        Configuracion.UrlWS = drConfig["Valor"].ToString().Trim();
+                        break;
+                    case "RUTACERTIFICADO":
+                        Configuracion.RutaCertificado = drConfig["Valor"].ToString().Trim();
                         break;
                     case "FUNCIONHASH":
                         Configuracion.FuncionHASH = drConfig["Valor"].ToString().Trim();

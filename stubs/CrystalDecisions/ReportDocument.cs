@@ -25,7 +25,7 @@ namespace CrystalDecisions.CrystalReports.Engine
 
         public void Load(string filename)
         {
-            if (!File.Exists(filename)) throw new FileNotFoundException("Load report failed.", filename);
+            File.OpenRead(filename).Dispose();
             Ruta = filename;
         }
 
