@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using MySqlConnector;
 using Xunit;
 
@@ -15,9 +16,11 @@ namespace LanbeTro.Tests
     /// </summary>
     public class Entorno
     {
-        public const string BD = "lanbetro_pruebas";
+        // LANBETRO_PRUEBAS names another database and folder, for runs side by side.
+        private static readonly string Nombre = "lanbetro_" + (Environment.GetEnvironmentVariable("LANBETRO_PRUEBAS") ?? "pruebas");
+        public static readonly string BD = Nombre;
         public static readonly string Raiz = BuscarRaiz();
-        public static readonly string Trabajo = Path.Combine(Path.GetTempPath(), "lanbetro-pruebas");
+        public static readonly string Trabajo = Path.Combine(Path.GetTempPath(), Nombre);
 
         public Entorno()
         {
@@ -71,11 +74,9 @@ namespace LanbeTro.Tests
             }
         }
 
-        private static string BuscarRaiz()
+        private static string BuscarRaiz([CallerFilePath] string Archivo = "")
         {
-            string Carpeta = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(Carpeta, "db/schema.sql"))) Carpeta = Path.GetDirectoryName(Carpeta);
-            return Carpeta;
+            return Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(Archivo)));
         }
     }
 }
