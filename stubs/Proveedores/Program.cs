@@ -23,6 +23,7 @@ int port = int.Parse(Opcion(0, "PROVEEDORES_PORT", "8090"));
 var servicio = new Servicio(Opcion(1, "PROVEEDORES_DATOS", "run/proveedores"), Opcion(2, "PROVEEDORES_CONFIGFE", "src/ConfigFE"));
 var listener = new HttpListener();
 listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+listener.Prefixes.Add("http://localhost:" + port + "/");
 listener.Start();
 Console.WriteLine("BUZONFISCAL/TF/SF/PR/FK stand-in on 127.0.0.1:" + port);
 while (true)
