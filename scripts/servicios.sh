@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts, on 127.0.0.1, what LanbeTro talks to: MariaDB (with the database BD, loaded from db/ when
-# it is missing), the SQL Server stand-in (port 14333) and an SMTP server (port 2525, mailbox in
-# run/correo). Installs Debian's packages when missing. Usage: scripts/servicios.sh [BD]
+# it is missing), the SQL Server stand-in (port 14333), the stand-in of the corporate web service and
+# the stamping providers (port 8090, state in run/proveedores) and an SMTP server (port 2525, mailbox
+# in run/correo). Installs Debian's packages when missing. Usage: scripts/servicios.sh [BD]
 set -euo pipefail
 cd "$(dirname "$0")/.."
 BD=${1:-lanbetro}
@@ -21,6 +22,11 @@ if ! escucha 14333; then
   dotnet build -nologo -v q stubs/SqlServer/SqlServer.csproj -o run/bin/SqlServer >/dev/null
   nohup dotnet run/bin/SqlServer/SqlServer.dll 14333 >run/sqlserver.log 2>&1 &
   espera 14333
+fi
+if ! escucha 8090; then
+  dotnet build -nologo -v q stubs/Proveedores/Proveedores.csproj -o run/bin/Proveedores >/dev/null
+  nohup dotnet run/bin/Proveedores/Proveedores.dll 8090 run/proveedores src/ConfigFE >run/proveedores.log 2>&1 &
+  espera 8090
 fi
 if ! escucha 2525; then
   nohup /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox run/correo >run/smtp.log 2>&1 &

@@ -114,7 +114,7 @@ namespace LanbeTro
             Configuracion.RutaAplicacion = @"C:\ConfigFE";
 
             string verificarBD = VerificarBD();
-            if (Configuracion.BD.ToString().Trim().ToUpper() != "oioj"
+            if (Configuracion.BD.ToString().Trim().ToUpper() != ""
                 || Configuracion.BD.ToString().Trim().ToUpper() == "RADEC"
                 || Configuracion.BD.ToString().Trim().ToUpper() == "CENTRORADEC"
                 || Configuracion.BD.ToString().Trim().ToUpper() == "COVES")

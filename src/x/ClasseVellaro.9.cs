@@ -219,8 +219,8 @@ namespace x
                 dr[16] = AddendaFEC.CFD_FEC.RefID;
                 dr[17] = AddendaFEC.CFD_FEC.NumerosDeFolio;
                 dr[18] = AddendaFEC.CFD_FEC.InformacionAdicional;
+                dr[19] = AddendaFEC.CFD_FEC.TotalIEPS;
             }
-            dr[19] = AddendaFEC.CFD_FEC.TotalIEPS;
             // A missing account number prints as an empty string instead of DBNull.
             if (Comprobante.NumCtaPago != null)
             {
