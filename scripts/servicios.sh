@@ -12,7 +12,7 @@ if ! command -v mono-service >/dev/null || ! command -v mariadb >/dev/null || ! 
 fi
 escucha() { (echo >"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 espera() { for _ in $(seq 60); do escucha "$1" && return 0; sleep 1; done; echo "no responde el puerto $1" >&2; return 1; }
-mkdir -p run/correo run/bin
+mkdir -p run/correo/tmp run/correo/new run/correo/cur run/bin
 mariadb-admin ping >/dev/null 2>&1 || service mariadb start >/dev/null
 if ! mariadb -e "use \`$BD\`" 2>/dev/null; then
   mariadb -e "create database \`$BD\`"

@@ -179,7 +179,7 @@ namespace x
 
 				LectorPDF.SetDataSource(CreateDataSourceRM(NumFactura, NumSerie));
 
-				LectorPDF.ExportToDisk(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat, "C:\\temp\\\\ReporteMovimientosFactura.pdf");
+				LectorPDF.ExportToDisk(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat, "C:\\temp\\ReporteMovimientosFactura.pdf");
 				LectorPDF.Close();
 				LectorPDF = null;
 

@@ -385,7 +385,7 @@ namespace x
                         if (ArchivoXML.Trim() != "") Mensaje.Attachments.Add(new Attachment(ArchivoXML));
                         // This fixed file must already exist whenever AdjuntarReporte is true, or
                         // no mail is sent.
-                        if (AdjuntarReporte == true) Mensaje.Attachments.Add(new Attachment(@"C:\Temp\ReporteMovimientosFactura.pdf"));
+                        if (AdjuntarReporte == true) Mensaje.Attachments.Add(new Attachment(@"C:\temp\ReporteMovimientosFactura.pdf"));
                         if (EdoCta.Trim() != "") Mensaje.Attachments.Add(new Attachment(EdoCta));
                         smtpClient.Credentials = new NetworkCredential(Configuracion.UsuarioEmail, Configuracion.PassEmail);
                         // Port 0, whether from a bad value or the fallback, keeps the SmtpClient
