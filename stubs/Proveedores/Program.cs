@@ -216,9 +216,9 @@ class Servicio
         long.TryParse(Atr(pedido, "folio"), out long folio);
         var cfd = estado.Cfds.Find(c => c.RfcEmisor == rfcEmisor && c.Serie == serie && c.Folio == folio);
         if (cfd == null)
-            return new XElement(Bc + "ResponseCancelaCFD", Resultado(401, "El comprobante no fue emitido por este servicio: ", rfcEmisor + " " + serie + folio));
+            return new XElement(Bc + "ResponseCancelaCFD", Resultado(401, "El comprobante no fue emitido por este servicio", rfcEmisor + " " + serie + folio));
         if (cfd.Cancelado != null)
-            return new XElement(Bc + "ResponseCancelaCFD", Resultado(402, "El comprobante ya estaba cancelado desde " + cfd.Cancelado.Value.ToString("s") + ": ", rfcEmisor + " " + serie + folio));
+            return new XElement(Bc + "ResponseCancelaCFD", Resultado(402, "El comprobante ya estaba cancelado desde " + cfd.Cancelado.Value.ToString("s"), rfcEmisor + " " + serie + folio));
         cfd.Cancelado = DateTime.Now;
         Guardar();
         return new XElement(Bc + "ResponseCancelaCFD", A("fecha", cfd.Cancelado.Value.ToString("s")));
