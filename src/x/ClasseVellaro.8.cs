@@ -388,7 +388,7 @@ namespace x
                 textarchivo = lectura.ReadToEnd();
                 lectura.Close();
 
-                entrada = new System.IO.FileStream(NombreArchivo, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                entrada = new System.IO.FileStream(NombreArchivo, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 escritura = new System.IO.StreamWriter(entrada);
                 // Same rewrite as the other XML method: the fake schemaLocation prefix becomes
                 // xsi:schemaLocation. The root element gets the cfdi prefix on both its opening

@@ -34,3 +34,22 @@ VALUES (1, 1, 40, 'LITRO', 'GASOLINA MAGNA', 12.5, 500), (1, 1, 2, 'PIEZA', 'ACE
        (2, 1, 40, 'LITRO', 'DIESEL', 12.5, 500);
 INSERT INTO FacturasImpuestos (NumFactura, NumSerie, TipoAplicacionImpuesto, TipoImpuesto, Tasa, Total)
 VALUES (1, 1, 1, 'IVA', 16, 160), (2, 1, 1, 'IVA', 16, 80);
+
+-- A second sales series (NumSerie 2) on a CFDI 3.2 series, stamped through the providers' stand-in
+-- (scripts/servicios.sh) with the same test certificate; its account password "clave" in hex.
+-- Invoice 3 is on it.
+INSERT INTO Series (NumSerie, Serie, SerieE) VALUES (2, 'T', 'T');
+
+INSERT INTO SeriesElectronicas (SerieE, FolioInicial, FolioFinal, anoAprobacion, noAprobacion, RutaCertificado, RutaKEY, PassKEY,
+  RutaRPT, VersionCFD, ExpedidoCalle, ExpedidoColonia, ExpedidoCiudad, ExpedidoMunicipio, ExpedidoEstado, ExpedidoCodigoPostal,
+  urlWS, Usuario, Clave, Contrato)
+VALUES ('T', 1, 1000, 2012, 0, 'C:/temp/certificados/csd.cer', 'C:/temp/certificados/csd.key', '313233343536373861',
+  'C:/ConfigFE/FacturaElectronica.rpt', 32, 'CARRETERA NACIONAL KM 5', 'LAS TORRES', 'MONTERREY', 'MONTERREY', 'NUEVO LEON', '64900',
+  'http://127.0.0.1:8090', 'GPR010101AB1', '636C617665', 'CONTRATO-1');
+
+INSERT INTO Facturas (NumFactura, NumSerie, NumEmpresa, RefID, Fecha_Emision, Moneda, SubTotal, IVA, TotalIVA, Total)
+VALUES (3, 2, 1, '3', '2012-12-12 09:00:00', 'PESOS', 750, 16, 120, 870);
+INSERT INTO FacturasConceptos (NumFactura, NumSerie, Cantidad, Unidad, Descripcion, PrecioUnitario, Importe)
+VALUES (3, 2, 60, 'LITRO', 'GASOLINA PREMIUM', 12.5, 750);
+INSERT INTO FacturasImpuestos (NumFactura, NumSerie, TipoAplicacionImpuesto, TipoImpuesto, Tasa, Total)
+VALUES (3, 2, 1, 'IVA', 16, 120);
