@@ -42,7 +42,7 @@ namespace LanbeTro.Tests
         public void SinServidorSQLEnElRegistroNoInicia()
         {
             using (Microsoft.Win32.RegistryKey Clave = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\VELLARO\\VELLARO", true))
-                Clave.DeleteValue("ServidorSQL", false);
+                Clave?.DeleteValue("ServidorSQL", false);
             Assert.Null(RegistroRegedit.Leer("ServidorSQL"));
             Assert.False(Iniciar());
             Assert.Contains("01 NO SE ENCONTRO LA LLAVE ServidorSQL", Bitacora());
