@@ -433,9 +433,10 @@ namespace x
                         }
                         finally
                         {
-                            // Runs after a successful send and after any exception. Disposing the
-                            // message releases the open attachment files. A non-SMTP exception
-                            // still reaches the outer catch afterwards.
+                            // Runs after a successful send and after any exception. The attachments
+                            // are disposed with the message, which releases their open files. A
+                            // non-SMTP exception still reaches the outer catch afterwards.
+                            foreach (Attachment Adjunto in Mensaje.Attachments) Adjunto.Dispose();
                             Mensaje.Dispose();
                             Mensaje = null;
                             plainView.Dispose();

@@ -75,6 +75,11 @@ namespace LanbeTro.Tests
             Assert.Contains("CAMION 12", File.ReadAllText("C:/temp/ReporteMovimientosFactura.pdf"));
             Assert.Equal("O", Transaccion("Estatus", NumTransaccion));
             Assert.Equal("EMAIL ENVIADO", Transaccion("Mensaje", NumTransaccion));
+
+            // The mail has let go of the invoice's files: its ticket is printed in the same process.
+            int Ticket = Entorno.Encolar("ImprimirCFDTicket", 1);
+            new x.ClasseVellaro().ImprimirCFDTicket(1, 1, Ticket, false, false, "", "I");
+            Assert.Equal("O", Transaccion("Estatus", Ticket));
         }
 
         [Fact]
