@@ -318,7 +318,7 @@ BEGIN
     JOIN (SELECT * FROM Emisor ORDER BY NumEmisor LIMIT 1) e ON 1 = 1
     LEFT JOIN Series s ON s.NumSerie = f.NumSerie
     LEFT JOIN FacturasElectronicas fe
-        ON fe.NumFactura = f.NumFactura AND fe.NumSerie = f.NumSerie AND fe.TipoComprobante = 'I'
+        ON fe.NumFactura = f.NumFactura AND fe.NumSerie = f.NumSerie AND fe.TipoComprobante <> 'E'
     WHERE f.NumFactura = p_NumFactura AND f.NumSerie = p_NumSerie;
 END$$
 
@@ -350,7 +350,7 @@ BEGIN
     SELECT tf.UUID, tf.FechaTimbrado, tf.selloCFD, tf.selloSAT, tf.version, tf.noCertificadoSAT
     FROM FacturasElectronicas fe
     JOIN Timbres tf ON tf.SerieE = fe.SerieE AND tf.NumFacturaE = fe.NumFacturaE
-    WHERE fe.NumFactura = p_NumFactura AND fe.NumSerie = p_NumSerie AND fe.TipoComprobante = 'I';
+    WHERE fe.NumFactura = p_NumFactura AND fe.NumSerie = p_NumSerie AND fe.TipoComprobante <> 'E';
 END$$
 
 CREATE OR REPLACE PROCEDURE FE_CargarNotaCreditoTimbre(IN p_NumFactura INT, IN p_NumSerie INT)

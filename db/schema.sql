@@ -89,7 +89,7 @@ CREATE TABLE SeriesElectronicas (
     Contrato VARCHAR(100) NOT NULL DEFAULT ''
 );
 
--- Invoices (TipoComprobante I). IVA is the rate (16), TotalIVA its amount.
+-- Invoices (TipoComprobante I, and T for a traslado). IVA is the rate (16), TotalIVA its amount.
 CREATE TABLE Facturas (
     NumFactura INT NOT NULL,
     NumSerie INT NOT NULL,

@@ -447,6 +447,8 @@ namespace CFDi {
         
         private string calleField;
         
+        private string noExteriorField;
+        
         private string coloniaField;
         
         private string localidadField;
@@ -466,6 +468,16 @@ namespace CFDi {
             }
             set {
                 this.calleField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string noExterior {
+            get {
+                return this.noExteriorField;
+            }
+            set {
+                this.noExteriorField = value;
             }
         }
         

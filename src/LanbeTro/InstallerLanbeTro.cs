@@ -50,6 +50,7 @@ namespace LanbeTro
                 // level, which creates keys, runs.
                 MiRegistro = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\VELLARO\\VELLARO", true);
                 MiRegistro.SetValue(NombreClave, Valor);
+                MiRegistro.Close();
                 return "00 OK";
             }
             catch

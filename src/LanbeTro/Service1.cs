@@ -16,8 +16,8 @@ namespace LanbeTro
     public class Service1 : ServiceBase
     {
         /// <summary>
-        /// Last library response for each worker. Both are set to null after a pass or when the
-        /// worker completes.
+        /// Last library response for each worker. Both are set to null after a pass that hands
+        /// nothing to the worker, or when the worker completes.
         /// </summary>
         x.ClasseVellaro.RespuestaFuncion Respuesta = new x.ClasseVellaro.RespuestaFuncion();
         x.ClasseVellaro.RespuestaFuncion RespuestaCorreos = new x.ClasseVellaro.RespuestaFuncion();
@@ -180,10 +180,10 @@ namespace LanbeTro
             // fails.
             InstallerLanbeTro.Escribir("FE_Activo", DateTime.Now.ToString());
             
+            // Made before the try, so that the catch can release it (and with it the reader).
+            x.ClasseVellaro llamada_ClasseVellaro = new x.ClasseVellaro();
             try
             {
-                
-                x.ClasseVellaro llamada_ClasseVellaro = new x.ClasseVellaro();
                 SqlDataReader drCascaron;
                 drCascaron = llamada_ClasseVellaro.TransaccionesPendientes();
 
@@ -259,10 +259,11 @@ namespace LanbeTro
                                 ProcesoFacturas.RunWorkerAsync(paramImprimirTicket);
                                 enviado = true;
                                 break;
+                            // Handed to ProcesoFacturas, whose completion turns this timer back on.
                             case "GeneraReporteMensual":
-                                var paramGeneraReporteMensual = NumFactura.ToString() +
+                                var paramGeneraReporteMensual = "GeneraReporteMensual," + NumFactura.ToString() +
                                    "," + NumSerie.ToString() + "," + NumTransaccion.ToString();
-                                ProcesoCorreos.RunWorkerAsync(paramGeneraReporteMensual);
+                                ProcesoFacturas.RunWorkerAsync(paramGeneraReporteMensual);
                                 enviado = true;
                                 break;
                             // EnviarCFD rows are left for the TimerCorreos pass.
@@ -277,12 +278,14 @@ namespace LanbeTro
                
                 llamada_ClasseVellaro.Destruir();
                 llamada_ClasseVellaro = null;
-                Respuesta = null;
+                // A dispatched worker owns Respuesta until it completes.
+                if (!enviado) Respuesta = null;
 
             }
             catch (Exception myError)
             {
                 Configuracion.CargarError("Principal", "Error", myError.Message, false);
+                llamada_ClasseVellaro.Destruir();
                 if (Respuesta == null) Respuesta = new x.ClasseVellaro.RespuestaFuncion();
                 Respuesta.Descripcion = myError.Message;
             }
@@ -302,9 +305,9 @@ namespace LanbeTro
             bool enviado = false;
             RespuestaCorreos = new x.ClasseVellaro.RespuestaFuncion();
             
+            x.ClasseVellaro llamada_ClasseVellaro = new x.ClasseVellaro();
             try
             {
-                x.ClasseVellaro llamada_ClasseVellaro = new x.ClasseVellaro();
                 SqlDataReader drCascaron;
                 drCascaron = llamada_ClasseVellaro.TransaccionesPendientesEnviar();
                 
@@ -341,12 +344,13 @@ namespace LanbeTro
 
                 llamada_ClasseVellaro.Destruir();
                 llamada_ClasseVellaro = null;
-                RespuestaCorreos = null;
+                if (!enviado) RespuestaCorreos = null;
 
             }
             catch (Exception myError)
             {
                 Configuracion.CargarError("Principal", "Error", myError.Message, false);
+                llamada_ClasseVellaro.Destruir();
                 RespuestaCorreos.Descripcion = myError.Message;
             }
 
@@ -422,7 +426,7 @@ namespace LanbeTro
                     break;
 
             }
-            
+            llamada_ClasseVellaro.Destruir();
         }
 
         /// <summary>
@@ -440,19 +444,23 @@ namespace LanbeTro
             RespuestaCorreos = llamada_ClasseVellaro.EnviarCFD(NumFactura, NumSerie, NumTransaccion, TipoComprobante);
             if (RespuestaCorreos.NumError == 0) RespuestaCorreos.DescripcionBF = "Enviado CFD, Factura:" + NumFactura.ToString() + " Serie:" + NumSerie.ToString();
             InstallerLanbeTro.Escribir("FE_EnviarCFD", DateTime.Now.ToString());
+            llamada_ClasseVellaro.Destruir();
         }
 
         /// <summary>
-        /// Runs after DoWork ends, even when it threw, so polling always resumes.
+        /// Runs after DoWork ends, even when it threw, so polling always resumes. What DoWork
+        /// threw is logged.
         /// </summary>
         private void ProcesoFacturas_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null) Configuracion.CargarError("Principal", "Error", e.Error.Message, false);
             Respuesta = null;
             testTimer.Enabled = true;
         }
 
         private void ProcesoCorreo_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null) Configuracion.CargarError("Principal", "Error", e.Error.Message, false);
             RespuestaCorreos = null;
             TimerCorreos.Enabled = true;
         }

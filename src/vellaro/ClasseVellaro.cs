@@ -172,22 +172,25 @@ namespace x
 
         protected bool CrearReporteMovimientosFactura(int NumFactura, int NumSerie)
         { 
+            CrystalDecisions.CrystalReports.Engine.ReportDocument LectorPDF = new CrystalDecisions.CrystalReports.Engine.ReportDocument();
             try {
 
-                CrystalDecisions.CrystalReports.Engine.ReportDocument LectorPDF = new CrystalDecisions.CrystalReports.Engine.ReportDocument();
                 LectorPDF.Load(Configuracion.RutaAplicacion + "\\ReporteMovimientosFactura.rpt");
 
 				LectorPDF.SetDataSource(CreateDataSourceRM(NumFactura, NumSerie));
 
 				LectorPDF.ExportToDisk(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat, "C:\\temp\\ReporteMovimientosFactura.pdf");
-				LectorPDF.Close();
-				LectorPDF = null;
 
             }
             catch (Exception e)
             {
                 Configuracion.CargarError("CrearReporteMovimientosFactura", "Error", e.Message, false);
                 return false;
+            }
+            finally
+            {
+                LectorPDF.Close();
+                LectorPDF = null;
             }
 
             return true;
@@ -314,7 +317,8 @@ namespace x
 				Mail.email = Datos["email"].ToString();
 				Mail.Factura = Datos["Factura"].ToString();
                 Mail.NombreArchivoPDF = BuscarNombreCompletoArchivo(Configuracion.RutaPDF, Datos["NombreArchivoPDF"].ToString().Trim() + ".pdf");
-                Mail.NombreArchivoXML = BuscarNombreCompletoArchivo(Configuracion.RutaXML, Datos["NombreArchivoXML"].ToString().Trim() + ".xml");
+                // A missing PDF keeps its error: the XML is only looked up once the PDF is found.
+                if (Respuesta.NumError == 0) Mail.NombreArchivoXML = BuscarNombreCompletoArchivo(Configuracion.RutaXML, Datos["NombreArchivoXML"].ToString().Trim() + ".xml");
 				Mail.NumFactura = int.Parse(Datos["NumFactura"].ToString());
 				Mail.NumFacturaE = int.Parse(Datos["NumFacturaE"].ToString());
 				Mail.NumSerie = int.Parse(Datos["NumSerie"].ToString());

@@ -253,17 +253,22 @@ namespace x
             string data = cadenaa;
             img = encoder.Encode(data);
             // The image goes through a file named after the UUID in the log folder. It is saved,
-            // read back as bytes into the Imagen column, and then deleted.
+            // read back as bytes into the Imagen column, and then deleted; both images are
+            // disposed first, which lets go of the file.
             img.Save(Configuracion.RutaBitacora + @"\" + TimbreFiscalDigital.UUID + ".jpg");
-            Row[17] = ModuloSeguridad.ImageToByte(Image.FromFile(Configuracion.RutaBitacora + @"\" + TimbreFiscalDigital.UUID + ".jpg"));
+            using (Image Imagen = Image.FromFile(Configuracion.RutaBitacora + @"\" + TimbreFiscalDigital.UUID + ".jpg"))
+                Row[17] = ModuloSeguridad.ImageToByte(Imagen);
+            img.Dispose();
             File.Delete(Configuracion.RutaBitacora + @"\" + TimbreFiscalDigital.UUID + ".jpg");
 
-            // Amount in words comes from whichever addenda was read.
+            // Amount in words comes from whichever addenda was read; TotalIEPS only the FEC addenda has.
             if (BuzonFiscal)
                 Row[18] = AddendaBuzonFiscalType.CFD.totalConLetra;
             else
+            {
                 Row[18] = addendaFEC.CFD_FEC.totalConLetra;
-            Row[19] = addendaFEC.CFD_FEC.TotalIEPS;
+                Row[19] = addendaFEC.CFD_FEC.TotalIEPS;
+            }
             // NumCtaPago is optional and prints as an empty string when absent. Moneda, on the
             // other hand, is trimmed without a null check.
             if (Comprobante.NumCtaPago != null)
@@ -418,10 +423,7 @@ namespace x
             Row[2] = Comprobante.Receptor.Domicilio.estado;
             Row[3] = Comprobante.Receptor.Domicilio.municipio;
             Row[4] = Comprobante.Receptor.Domicilio.colonia;
-            if (BuzonFiscal)
-                Row[5] = AddendaBuzonFiscalType.CFD.totalConLetra;
-            else
-                Row[5] = addendaFEC.CFD_FEC.totalConLetra;
+            Row[5] = Comprobante.Receptor.Domicilio.noExterior;
             Row[6] = Comprobante.Receptor.Domicilio.calle;
             Row[7] = 1;
             Domicilio.Rows.Add(Row);

@@ -63,7 +63,9 @@ namespace x
                 throw err;
             }
 
-            // With no rows, the table keeps its 21 columns and is returned empty.
+            // With no rows, the table keeps its 21 columns and is returned empty. The reader is
+            // closed however the rows end, a parse error included.
+            using (sdr)
             if (sdr.Read())
             {
                 do
@@ -427,6 +429,8 @@ namespace x
 
             sdr = objCmd.ExecuteReader();
 
+            // The reader is closed however the row ends, a missing certificate included.
+            using (sdr)
             if (sdr.Read())
             {
                 // NumSerieE comes from the row here, not from the arguments.
@@ -455,7 +459,7 @@ namespace x
                 SE.Contrato = sdr["Contrato"].ToString().Trim();
 
                 // The certificate file is read from RutaCertificado. A missing or unreadable file
-                // throws a CryptographicException while the reader is still open.
+                // throws a CryptographicException.
                 System.Security.Cryptography.X509Certificates.X509Certificate2 Cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(SE.RutaCertificado);
                 // X509Certificate2.SerialNumber returns the serial as a hexadecimal string. That
                 // string is passed through ConvertToSTR before it is stored in noCertificado.
@@ -469,7 +473,7 @@ namespace x
 
         /// <summary>
         /// Changes the connection to database BD and fills the dataset from
-        /// FE_CargarSeriesElectronicas. Any error is caught, and the dataset is returned empty.
+        /// FE_CargarSeriesElectronicas. Any error is logged, and the dataset is returned empty.
         /// </summary>
         public DataSet CargarSeriesElectronicas(String BD)
         {
@@ -500,6 +504,7 @@ namespace x
             catch (Exception exe)
             {
                 str = exe.Message;
+                Configuracion.CargarError("ClasseVellaro", "ERROR", str, false);
             }
 
             return ds;

@@ -321,7 +321,7 @@ namespace x
                     // Each row uses fixed columns: key 5, description at least 10, quantity 6,
                     // price 7 and amount 8, plus separators, for at least 45 characters. A long
                     // description pushes the row past 45, and Derecha then wraps it.
-                    ComprobanteEnTicket = ComprobanteEnTicket + Derecha((Comprobante.Conceptos[NumConcepto].noIdentificacion ?? "").PadLeft(5, ' ') + "  " + Comprobante.Conceptos[NumConcepto].descripcion.PadRight(10, ' ') + "  " + Comprobante.Conceptos[NumConcepto].cantidad.ToString().PadLeft(6, ' ') + "   " + Comprobante.Conceptos[NumConcepto].valorUnitario.ToString().PadLeft(7, ' ') + "  " + Comprobante.Conceptos[NumConcepto].importe.ToString().PadLeft(8, ' '), Longitud) + CR;
+                    ComprobanteEnTicket = ComprobanteEnTicket + Derecha((Comprobante.Conceptos[NumConcepto].noIdentificacion ?? "").PadLeft(5, ' ') + "  " + (Comprobante.Conceptos[NumConcepto].descripcion ?? "").PadRight(10, ' ') + "  " + Comprobante.Conceptos[NumConcepto].cantidad.ToString().PadLeft(6, ' ') + "   " + Comprobante.Conceptos[NumConcepto].valorUnitario.ToString().PadLeft(7, ' ') + "  " + Comprobante.Conceptos[NumConcepto].importe.ToString().PadLeft(8, ' '), Longitud) + CR;
                 }
             }
             catch { }
@@ -493,7 +493,7 @@ namespace x
             {
                 for (int NumConcepto = 0; NumConcepto <= Comprobante.Conceptos.Length - 1; NumConcepto++)
                 {
-                    ComprobanteEnTicket = ComprobanteEnTicket + Derecha(Comprobante.Conceptos[NumConcepto].noIdentificacion.PadLeft(5, ' ') + "  " + Comprobante.Conceptos[NumConcepto].descripcion.PadRight(10, ' ') + "  " + Comprobante.Conceptos[NumConcepto].cantidad.ToString().PadLeft(6, ' ') + "   " + Comprobante.Conceptos[NumConcepto].valorUnitario.ToString().PadLeft(7, ' ') + "  " + Comprobante.Conceptos[NumConcepto].importe.ToString().PadLeft(8, ' '), Longitud) + CR;
+                    ComprobanteEnTicket = ComprobanteEnTicket + Derecha((Comprobante.Conceptos[NumConcepto].noIdentificacion ?? "").PadLeft(5, ' ') + "  " + (Comprobante.Conceptos[NumConcepto].descripcion ?? "").PadRight(10, ' ') + "  " + Comprobante.Conceptos[NumConcepto].cantidad.ToString().PadLeft(6, ' ') + "   " + Comprobante.Conceptos[NumConcepto].valorUnitario.ToString().PadLeft(7, ' ') + "  " + Comprobante.Conceptos[NumConcepto].importe.ToString().PadLeft(8, ' '), Longitud) + CR;
                 }
             }
             catch { }

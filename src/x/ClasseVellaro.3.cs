@@ -188,9 +188,9 @@ namespace x
                                     this.Respuesta.Descripcion = resultSF[0].mensaje;
                                     return this.Respuesta;
                                 }
-                                // The return value of CargarTimbradoSF is ignored. A parse failure
-                                // inside it leaves timbre partly filled while NumError stays 0.
-                                this.CargarTimbradoSF(resultSF[0].cfdiTimbrado, ref timbre);
+                                // A stamp that can't be read from the stamped XML is an error, and
+                                // nothing is saved.
+                                this.Respuesta = this.CargarTimbradoSF(resultSF[0].cfdiTimbrado, ref timbre);
                             }
                             catch (Exception exception)
                             {
@@ -392,12 +392,12 @@ namespace x
                                 // throws into the catch.
                                 if (objstampResponse.stampResult.CodEstatus == null)
                                 {
-                                    Configuracion.CargarError("TimbrandoCFD", "ERROR", "CODIGO:" + objstampResponse.stampResult.CodEstatus + " " + objstampResponse.stampResult.Incidencias[0], false);
+                                    Configuracion.CargarError("TimbrandoCFD", "ERROR", "CODIGO:" + objstampResponse.stampResult.CodEstatus + " " + objstampResponse.stampResult.Incidencias[0].MensajeIncidencia, false);
                                     this.Respuesta.NumError = 1;
                                     this.Respuesta.Descripcion = "CODIGO:" + objstampResponse.stampResult.CodEstatus + " " + objstampResponse.stampResult.Incidencias[0].MensajeIncidencia;
                                     return this.Respuesta;
                                 }
-                                this.CargarTimbradoFK(objstampResponse, ref timbre);
+                                this.Respuesta = this.CargarTimbradoFK(objstampResponse, ref timbre);
                                 // This provider's result does not return the CFD seal, so the seal
                                 // computed locally is copied in before the stamp is saved.
                                 timbre.selloCFD = Comprobante.sello;
@@ -767,7 +767,8 @@ namespace x
             try
             {
                 XmlSchemaSet schemas = new XmlSchemaSet();
-                schemas.Add("http://www.sat.gob.mx/cfd/2", XmlReader.Create(new StreamReader(Configuracion.RutaAplicacion + @"\cfdv22.xsd")));
+                using (StreamReader esquema = new StreamReader(Configuracion.RutaAplicacion + @"\cfdv22.xsd"))
+                    schemas.Add("http://www.sat.gob.mx/cfd/2", XmlReader.Create(esquema));
                 XmlReaderSettings rs = new XmlReaderSettings();
                 rs.Schemas = schemas;
                 rs.ValidationType = ValidationType.Schema;

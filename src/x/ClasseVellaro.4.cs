@@ -73,9 +73,8 @@ namespace x
             try
             {
                 XmlSchemaSet XmlSchemaSet = new XmlSchemaSet();
-                StreamReader configurationSchema = new StreamReader(Configuracion.RutaAplicacion + @"\cfdv32.xsd");
-
-                XmlSchemaSet.Add("http://www.sat.gob.mx/cfd/3", XmlReader.Create(configurationSchema));
+                using (StreamReader configurationSchema = new StreamReader(Configuracion.RutaAplicacion + @"\cfdv32.xsd"))
+                    XmlSchemaSet.Add("http://www.sat.gob.mx/cfd/3", XmlReader.Create(configurationSchema));
                 // Set the validation settings.
 
                 XmlReaderSettings settings = new XmlReaderSettings();
@@ -183,14 +182,17 @@ namespace x
                 try
                 {
                     // The stored cancellation date is the one the web service returns, not local
-                    // time. Any failure while recording it is swallowed, so the method still
-                    // returns with the Respuesta of a successful call.
+                    // time. A failure while recording it is returned as an error.
                     CancelaCFD_OK_WS(NumTransaccion, int.Parse(Factura.folio.ToString()), Factura.serie, Respuestai.fecha,
                     NumFactura, NumSerie);
                     Configuracion.CargarError("CancelaCFD", "OK", "WS: NumFactura " + NumFactura.ToString() + ", Serie " +
                         NumSerie.ToString(), false);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    Respuesta.NumError = 1;
+                    Respuesta.Descripcion = ex.Message;
+                }
             }
             else
             {
@@ -220,11 +222,11 @@ namespace x
 
                     // Respuesta is the shared field filled in by CancelaCFD_0 / CancelaCFDi_0. On
                     // success its Descripcion holds a date string, which is why it is parsed as
-                    // the cancellation date. The "already cancelled" text (NumError 0) fails to
-                    // parse and falls into the catch below.
+                    // the cancellation date. A folio the provider had already cancelled (NumError
+                    // 0 with that text) is recorded as cancelled now.
                     if (Respuesta.NumError == 0)
                     {
-                        CancelaCFD_OK_WS(NumTransaccion, folio, serie, DateTime.Parse(Respuesta.Descripcion), NumFactura, NumSerie);
+                        CancelaCFD_OK_WS(NumTransaccion, folio, serie, Respuesta.Descripcion == "El folio ya se había cancelado previamente" ? DateTime.Now : DateTime.Parse(Respuesta.Descripcion), NumFactura, NumSerie);
                         return Respuesta;
                     }
                     else
@@ -655,12 +657,9 @@ namespace x
                 string[] ficheros = Directory.GetFiles(Configuracion.RutaXML, Patron + ".xml", SearchOption.AllDirectories);
                 foreach (string Archivo in ficheros)
                 {
-                    // The path is rebuilt by splitting on "-". A folder or file name that already
-                    // contains "-" is split there too, so the rebuilt folder only equals the real
-                    // one when names have no hyphens.
-                    string Cadena0 = Archivo.Replace(Path.DirectorySeparatorChar.ToString(), "-");
+                    // The folder is rebuilt from the path's parts, less the file name.
                     string Carpeta = "";
-                    string[] CadenaC = Cadena0.Split('-');
+                    string[] CadenaC = Archivo.Split(Path.DirectorySeparatorChar);
                     Array.Resize<string>(ref CadenaC, CadenaC.Length - 1);
                     foreach (string ele in CadenaC) Carpeta = Carpeta + ele + Path.DirectorySeparatorChar;
                     // Plain text replace: every occurrence of RutaXML in the path is redirected,
@@ -730,8 +729,13 @@ namespace x
                     objConn.Open();
                 }
                 SqlDataReader objReader = objCmd.ExecuteReader();
+                objReader.Close();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Respuesta.NumError = 1;
+                Respuesta.Descripcion = ex.Message;
+            }
             return Respuesta;
         }
         

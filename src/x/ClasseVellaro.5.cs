@@ -14,10 +14,9 @@ namespace x
 
         protected void CargarFacturaVellaro(int NumFactura, int NumSerie, ref string RefID, bool Cancelacion, string TipoComprobante)
         {
-            // Only "I" and "E" select a procedure. For any other type, objCmd keeps whatever
-            // command was assigned before, and a "T" type can only reach the switch below through
-            // that path.
-            if (TipoComprobante == "I") objCmd = new SqlCommand("FE_CargarFactura", objConn);
+            // Credit notes ("E") have their own procedures; every other type, traslado ("T")
+            // among them, is read from the invoices.
+            if (TipoComprobante != "E") objCmd = new SqlCommand("FE_CargarFactura", objConn);
             else if (TipoComprobante == "E") objCmd = new SqlCommand("FE_CargarNotaCredito", objConn);
 
             objCmd.CommandType = CommandType.StoredProcedure;
@@ -54,7 +53,9 @@ namespace x
             }
 
             // When no header row comes back, the method returns early with NumError set to 1 and
-            // loads nothing else.
+            // loads nothing else. The reader is closed however the header ends, a parse error
+            // included.
+            using (dr)
             if (dr.Read())
             {
                 Configuracion.CargarError("ClasseVellaro", "Info", "Factura Vellaro Leida", false);
@@ -190,7 +191,7 @@ namespace x
 
             dr.Close();
             //*************************************************************************************
-            if (TipoComprobante == "I") objCmd = new SqlCommand("FE_CargarFacturaTimbre", objConn);
+            if (TipoComprobante != "E") objCmd = new SqlCommand("FE_CargarFacturaTimbre", objConn);
             else if (TipoComprobante == "E") objCmd = new SqlCommand("FE_CargarNotaCreditoTimbre", objConn);
             objCmd.CommandType = CommandType.StoredProcedure;
 
@@ -269,7 +270,7 @@ namespace x
             if (Cancelacion) return;
 
             //*************************************************************************************
-            if (TipoComprobante == "I") objCmd = new SqlCommand("FE_CargarFacturaConceptos", objConn);
+            if (TipoComprobante != "E") objCmd = new SqlCommand("FE_CargarFacturaConceptos", objConn);
             else if (TipoComprobante == "E") objCmd = new SqlCommand("FE_CargarNotaCreditoConceptos", objConn);
             objCmd.CommandType = CommandType.StoredProcedure;
 
@@ -368,7 +369,7 @@ namespace x
             }
             dr.Close();
             //*************************************************************************************
-            if (TipoComprobante == "I") objCmd = new SqlCommand("FE_CargarFacturaImpuestos", objConn);
+            if (TipoComprobante != "E") objCmd = new SqlCommand("FE_CargarFacturaImpuestos", objConn);
             else if (TipoComprobante == "E") objCmd = new SqlCommand("FE_CargarNotaCreditoImpuestos", objConn);
             objCmd.CommandType = CommandType.StoredProcedure;
 

@@ -52,6 +52,8 @@ namespace x
             }
 
             FacturaE item = new FacturaE();
+            // The reader is closed on every way out, a parse error or a missing row included.
+            using (reader)
             if (reader.Read())
             {
                 // Every numeric and date column is parsed from its string form, so a DBNull value,
@@ -82,8 +84,6 @@ namespace x
             }
             else
             {
-                // The reader is not closed on this path, so it stays open on the shared
-                // connection.
                 Respuesta.NumError = 1;
                 Respuesta.Descripcion = "NO SE ENCONTRO DATOS DE FACTURA ELECTRONICA";
                 return item;

@@ -293,6 +293,10 @@ namespace x
 			catch (Exception e)
 			{
 				Configuracion.CargarError("CancelaCFD", "Error", "CancelaCFD_OK_WS: NumTransaccion " + NumTransaccion.ToString() + " " + e.Message);
+				// The caller's response carries the failure, so a cancel that was not recorded is
+				// not reported as done.
+				Respuesta.NumError = 1;
+				Respuesta.Descripcion = e.Message;
 				return "ERROR";
 			}
 		}
@@ -384,9 +388,7 @@ namespace x
 			}
 			catch (Exception e)
 			{
-				// A failed procedure call is logged under the "OK" category here, while the other
-				// methods log it as "Error".
-				Configuracion.CargarError("ImprimirCFDTicket", "OK", "ImprimirCFDTicket_OK: NumTransaccion " + NumTransaccion.ToString() + " " + e.Message);
+				Configuracion.CargarError("ImprimirCFDTicket", "Error", "ImprimirCFDTicket_OK: NumTransaccion " + NumTransaccion.ToString() + " " + e.Message);
 				return "ERROR";
 			}
 		}

@@ -426,7 +426,7 @@ namespace x
                 System.Xml.Serialization.XmlSerializer myserializer, myserializerTimbreFiscal;
                 Comprobante Compro;
                 CFDi.Comprobante ComproTimbreFiscal;
-                CrystalDecisions.CrystalReports.Engine.ReportDocument Report;
+                CrystalDecisions.CrystalReports.Engine.ReportDocument Report = null;
                 int Folio;
                 SerieElectronica SerieElectronica;
                 string NombreCarpeta;
@@ -510,6 +510,7 @@ namespace x
                 }
                 catch (Exception ex)
                 {
+                    if (Report != null) Report.Close();
                     Configuracion.CargarError("CrearPDF", "Error", ex.Message, false);
                     Respuesta.NumError = 1;
                     Respuesta.Descripcion = ex.Message + " XML:" + PathOrigenArchivoXML + " PDF:" + PathDestinoArchivoPDF;

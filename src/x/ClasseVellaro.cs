@@ -57,7 +57,8 @@ namespace x
                 throw ex;
             }
             // Rows are read outside the try, so an error while reading is not logged before it
-            // propagates.
+            // propagates. The reader is closed however the rows end.
+            using (drConfig)
             while (drConfig.Read())
             {
                 // Keys are trimmed and matched case-insensitively, unknown keys are ignored, and a
@@ -325,7 +326,8 @@ namespace x
                         string[] mails = eMail.Split(';');
                         for (int i = 0; i <= mails.Length - 1; i++)
                         {
-                            Mensaje.To.Add(new MailAddress(mails[i].ToString().Trim(), NombreCliente));
+                            // An empty entry, as after a trailing separator, is skipped.
+                            if (mails[i].Trim() != "") Mensaje.To.Add(new MailAddress(mails[i].ToString().Trim(), NombreCliente));
                         }
                         // The copy goes out only when EMAILCC is set and not blank.
                         if (Configuracion.eMailCC != null)
@@ -642,6 +644,7 @@ namespace x
                 }
 
                 SqlDataReader drTransaccionesPendientes = objCmd.ExecuteReader();
+                drTransaccionesPendientes.Close();
             }
             catch (Exception ex)
             {                

@@ -80,6 +80,18 @@ namespace LanbeTro.Tests
         }
 
         [Fact]
+        public void UnaCancelacionQueNoSeGuardaVuelveComoError()
+        {
+            Assert.Equal(0, Generar(2, Entorno.Encolar("GeneraCFD", 2, "BUZONFISCAL")).NumError);
+            Entorno.Valor("drop procedure FE_CancelaCFD_OK_WS");
+            int NumTransaccion = Entorno.Encolar("CancelaCFD", 2, "BUZONFISCAL");
+            x.ClasseVellaro.RespuestaFuncion Respuesta = Cancelar(2, NumTransaccion);
+            Assert.Equal(1, Respuesta.NumError);
+            Assert.Contains("FE_CancelaCFD_OK_WS does not exist", Respuesta.Descripcion);
+            Assert.NotEqual("O", Transaccion("Estatus", NumTransaccion));
+        }
+
+        [Fact]
         public void UnaRemisionSinConceptosQuedaConElMensajeDelServicio()
         {
             Entorno.Valor("delete from FacturasConceptos where NumFactura = 2");

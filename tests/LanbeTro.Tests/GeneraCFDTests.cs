@@ -66,6 +66,19 @@ namespace LanbeTro.Tests
         }
 
         [Fact]
+        public void UnTrasladoSeLeeDeLasFacturas()
+        {
+            int NumTransaccion = Entorno.Encolar("GeneraCFD", 1);
+            Entorno.Valor("update Transacciones set TipoComprobante = 'T' where NumTransaccion = @p0", NumTransaccion);
+            x.ClasseVellaro.RespuestaFuncion Respuesta = new x.ClasseVellaro().GeneraCFD(1, 1, NumTransaccion, false, false, "", 0, false, false, "T");
+            Assert.True(Respuesta.NumError == 0, Respuesta.Descripcion);
+            XmlDocument Documento = new XmlDocument();
+            Documento.Load(Assert.Single(Directory.GetFiles("C:/temp/xml", "*.xml", SearchOption.AllDirectories)));
+            Assert.Equal("traslado", Documento.DocumentElement.GetAttribute("tipoDeComprobante"));
+            Assert.Equal("1160.00", Documento.DocumentElement.GetAttribute("total"));
+        }
+
+        [Fact]
         public void UnaLlaveConOtraClaveDetieneLaFacturaConSuMensaje()
         {
             Entorno.Valor("update SeriesElectronicas set PassKEY = '6F74726101'");

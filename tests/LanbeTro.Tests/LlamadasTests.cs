@@ -68,8 +68,12 @@ namespace LanbeTro.Tests
         public void VerificarFacturasConErrorEImprimirCFDxCorrenSusProcedimientos()
         {
             Entorno.Valor("update Transacciones set Estatus = 'E' where NumTransaccion = @p0", Entorno.Encolar("GeneraCFD", 1));
-            new x.ClasseVellaro().VerificarFacturasConError();
-            Assert.Equal(0, new x.ClasseVellaro().ImprimirCFDx(1, 1, 0).NumError);
+            // One instance, one connection: each call leaves it free for the next.
+            x.ClasseVellaro Clase = new x.ClasseVellaro();
+            Clase.VerificarFacturasConError();
+            Assert.Equal(0, Clase.ImprimirCFDx(1, 1, 0).NumError);
+            Assert.Null(Clase.CargarDatosFacturaElectronica(2, 1).NombreArchivo);
+            Clase.VerificarFacturasConError();
         }
 
         [Fact]

@@ -38,6 +38,26 @@ namespace LanbeTro.Tests
             Assert.Single(Directory.GetFiles("C:/temp/pdf", "*.pdf", SearchOption.AllDirectories));
         }
 
+        private bool PasaYEspera()
+        {
+            FieldInfo Timer = typeof(Service1).GetField("testTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+            typeof(Service1).GetMethod("testTimer_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { null, null });
+            for (int i = 0; i < 60 && !((System.Timers.Timer)Timer.GetValue(this)).Enabled; i++) Thread.Sleep(500);
+            return ((System.Timers.Timer)Timer.GetValue(this)).Enabled;
+        }
+
+        [Fact]
+        public void UnReporteMensualNoDetieneLaColaYLoQueFallaEnElTrabajoQuedaEnLaBitacora()
+        {
+            Entorno.Encolar("GeneraReporteMensual", 2012);
+            Assert.True(PasaYEspera());
+
+            // Invoice 2 has no electronic invoice yet: its ticket fails in the worker.
+            Entorno.Encolar("ImprimirCFDTicket", 2);
+            Assert.True(PasaYEspera());
+            Assert.Contains("Principal Error Object reference not set", Bitacora());
+        }
+
         [Fact]
         public void SinServidorSQLEnElRegistroNoInicia()
         {

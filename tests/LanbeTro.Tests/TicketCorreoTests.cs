@@ -83,7 +83,7 @@ namespace LanbeTro.Tests
         }
 
         [Fact]
-        public void SinCorreoDelClienteOSinServidorQuedaElError()
+        public void SinCorreoDelClienteSinServidorOSinPDFQuedaElError()
         {
             Generar(1);
             Generar(2);
@@ -98,6 +98,12 @@ namespace LanbeTro.Tests
             Assert.Equal(3, new x.ClasseVellaro().EnviarCFD(1, 1, SinServidor, "I").NumError);
             Assert.Equal("3", Transaccion("NumError", SinServidor));
             Assert.Equal("E", Transaccion("Estatus", SinServidor));
+
+            // Without its PDF the mail is not sent, and the missing file is what the transaction says.
+            File.Delete(Assert.Single(Directory.GetFiles("C:/temp/pdf", "*_00000001_*.pdf", SearchOption.AllDirectories)));
+            int SinPDF = Entorno.Encolar("EnviarCFD", 1);
+            Assert.Equal(3, new x.ClasseVellaro().EnviarCFD(1, 1, SinPDF, "I").NumError);
+            Assert.Equal("NO SE ENCONTRO EL ARCHIVO GPR010101AB1_SA_00000001_TNO020202CD2.pdf", Transaccion("Mensaje", SinPDF));
         }
     }
 }

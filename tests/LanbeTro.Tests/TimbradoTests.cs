@@ -107,6 +107,7 @@ namespace LanbeTro.Tests
             string Texto = File.ReadAllText(Pdf);
             Assert.Contains(Timbre.UUID, Texto);
             Assert.Matches(@"Imagen: \[[1-9][0-9]* bytes\]", Texto);
+            Assert.DoesNotContain("noExterior: ", Texto);
             return Xml;
         }
 
@@ -154,10 +155,12 @@ namespace LanbeTro.Tests
             Assert.Equal("CANCELADA", Transaccion("Paso", NumTransaccion));
             Assert.NotEqual("", Transaccion("FechaCancelacion", NumTransaccion));
 
-            // A second cancel gets 202; CancelaCFD then parses that message as the date and records the failure.
+            // A second cancel gets 202: the folio was cancelled already, which is recorded as done.
             NumTransaccion = Encolar("CancelaCFD", Metodo);
-            Cancelar(TipoTimbrado, NumTransaccion);
-            Assert.StartsWith("El folio ya se había cancelado previamente", Transaccion("Mensaje", NumTransaccion));
+            Respuesta = Cancelar(TipoTimbrado, NumTransaccion);
+            Assert.Equal(0, Respuesta.NumError);
+            Assert.Equal("El folio ya se había cancelado previamente", Respuesta.Descripcion);
+            Assert.Equal("CANCELADA", Transaccion("Paso", NumTransaccion));
         }
 
         [Theory]
@@ -178,14 +181,17 @@ namespace LanbeTro.Tests
         [Fact]
         public void CancelaElCFDPropioMoviendoSusArchivos()
         {
+            // The XML folder's name has a hyphen.
+            Entorno.Valor("update Configuracion set Valor = 'C:/temp/xml-cfd' where Variable = 'RUTAXML'");
+            Assert.True(new x.ClasseVellaro().CargarConfiguracion(Entorno.BD));
             Assert.Equal(0, new x.ClasseVellaro().GeneraCFD(1, 1, Entorno.Encolar("GeneraCFD", 1), false, false, "", 0, false, false, "I").NumError);
             int NumTransaccion = Entorno.Encolar("CancelaCFD", 1);
             x.ClasseVellaro.RespuestaFuncion Respuesta = new x.ClasseVellaro().CancelaCFD(1, 1, NumTransaccion, false, false, "", "I");
             Assert.True(Respuesta.NumError == 0, Respuesta.Descripcion);
-            Assert.Empty(Directory.GetFiles("C:/temp/xml", "*", SearchOption.AllDirectories));
+            Assert.Empty(Directory.GetFiles("C:/temp/xml-cfd", "*", SearchOption.AllDirectories));
             Assert.Empty(Directory.GetFiles("C:/temp/pdf", "*", SearchOption.AllDirectories));
             Assert.Equal(new[] { "GPR010101AB1_SA_00000001_TNO020202CD2.pdf", "GPR010101AB1_SA_00000001_TNO020202CD2.xml" },
-                Array.ConvertAll(Directory.GetFiles("C:/temp/xmlX", "*", SearchOption.AllDirectories), Path.GetFileName).OrderBy(n => n));
+                Array.ConvertAll(Directory.GetFiles("C:/temp/xml-cfdX", "*", SearchOption.AllDirectories), Path.GetFileName).OrderBy(n => n));
             Assert.Equal("1", Entorno.Valor("select Cancelada from FacturasElectronicas where NumFactura = 1 and NumSerie = 1"));
             Assert.Equal("CANCELADA", Transaccion("Paso", NumTransaccion));
         }
