@@ -353,10 +353,10 @@ namespace x
                 names.Add("ns9", "http://www.sat.gob.mx/terceros");
                 names.Add("ns10", "http://www.sat.gob.mx/ecc");
                 names.Add("ns12", "http://www.sat.gob.mx/implocal");
-                Serializador.Serialize(Texto, Factura, names);
                 // The writer is closed before the transform so that the XML is fully flushed to
-                // disk when the stylesheet reads it.
-                Texto.Close();
+                // disk when the stylesheet reads it, and also when serializing fails.
+                using (Texto)
+                    Serializador.Serialize(Texto, Factura, names);
 
                 XslCompiledTransform myXslTransform = new XslCompiledTransform();
                 // The stylesheet is loaded from the application folder on every call, so it must
@@ -396,8 +396,8 @@ namespace x
                 names.Add("ns9", "http://www.sat.gob.mx/terceros");
                 names.Add("ns10", "http://www.sat.gob.mx/ecc");
                 names.Add("ns12", "http://www.sat.gob.mx/implocal");
-                Serializador.Serialize(Texto, Factura, names);
-                Texto.Close();
+                using (Texto)
+                    Serializador.Serialize(Texto, Factura, names);
 
                 XslCompiledTransform myXslTransform = new XslCompiledTransform();
                 myXslTransform.Load(Configuracion.RutaAplicacion + "\\cadenaoriginal_3_2.xslt");
@@ -439,12 +439,12 @@ namespace x
             // element exactly as it is stored.
             XmlSerializer myObjectsSerializer = new XmlSerializer(Factura.Complemento.Any[0].GetType());
             StreamWriter _FileWriter = new StreamWriter(@"C:\temp\complementoAddenda3.xml");
-            myObjectsSerializer.Serialize(_FileWriter, Factura.Complemento.Any[0]);
-            _FileWriter.Close();
+            using (_FileWriter)
+                myObjectsSerializer.Serialize(_FileWriter, Factura.Complemento.Any[0]);
             FileStream _FileReader = new FileStream(@"C:\temp\complementoAddenda3.xml", FileMode.Open);
             myObjectsSerializer = new XmlSerializer(PSCFD.GetType());
-            PSCFD = (PrestadoresDeServiciosDeCFD)myObjectsSerializer.Deserialize(_FileReader);
-            _FileReader.Close();
+            using (_FileReader)
+                PSCFD = (PrestadoresDeServiciosDeCFD)myObjectsSerializer.Deserialize(_FileReader);
             _FileReader = null;
             return PSCFD;
         }
@@ -457,12 +457,12 @@ namespace x
             PrestadoresDeServiciosDeCFD PSCFD = new PrestadoresDeServiciosDeCFD();
             XmlSerializer myObjectsSerializer = new XmlSerializer(Factura.Complemento.Any[0].GetType());
             StreamWriter _FileWriter = new StreamWriter(@"C:\temp\complementoAddenda3.xml");
-            myObjectsSerializer.Serialize(_FileWriter, Factura.Complemento.Any[0]);
-            _FileWriter.Close();
+            using (_FileWriter)
+                myObjectsSerializer.Serialize(_FileWriter, Factura.Complemento.Any[0]);
             FileStream _FileReader = new FileStream(@"C:\temp\complementoAddenda3.xml", FileMode.Open);
             myObjectsSerializer = new XmlSerializer(PSCFD.GetType());
-            PSCFD = (PrestadoresDeServiciosDeCFD)myObjectsSerializer.Deserialize(_FileReader);
-            _FileReader.Close();
+            using (_FileReader)
+                PSCFD = (PrestadoresDeServiciosDeCFD)myObjectsSerializer.Deserialize(_FileReader);
             _FileReader = null;
             return PSCFD;
         }

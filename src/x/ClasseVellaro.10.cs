@@ -30,12 +30,14 @@ namespace x
             // file is overwritten on each call.
             XmlSerializer s = new XmlSerializer(Comprobante.Addenda.Any[0].GetType());
             StreamWriter w = new StreamWriter(@"C:\temp\complementoAddenda2.xml");
-            s.Serialize(w, Comprobante.Addenda.Any[0]);
-            w.Close();
+            using (w)
+                s.Serialize(w, Comprobante.Addenda.Any[0]);
             var fs = new FileStream(@"C:\temp\complementoAddenda2.xml", FileMode.Open);
             // The BuzonFiscal flag picks which addenda shape the same file is read as. The other
             // addenda object stays freshly constructed, and later branches rely on that same flag
-            // to read only the populated one.
+            // to read only the populated one. The writer and the stream are closed whether or not
+            // the addenda has that shape.
+            using (fs)
             if (BuzonFiscal)
             {
                 s = new XmlSerializer(typeof(AddendaBuzonFiscalType));
@@ -49,7 +51,6 @@ namespace x
                 s = new XmlSerializer(typeof(AddendaFEC));
                 addendaFEC = (AddendaFEC)s.Deserialize(fs);
             }
-            fs.Close();
             fs = null;
             TimbreFiscalDigital TimbreFiscalDigital = new TimbreFiscalDigital();
             // The complement is optional. When it is null, the stamp stays a default object, so
@@ -58,16 +59,16 @@ namespace x
             {
                 s = new XmlSerializer(Comprobante.Complemento.Any[0].GetType());
                 w = new StreamWriter(@"C:\temp\\complementoTimbre2.xml");
-                s.Serialize(w, Comprobante.Complemento.Any[0]);
-                w.Close();
+                using (w)
+                    s.Serialize(w, Comprobante.Complemento.Any[0]);
 
                 fs = new FileStream(@"C:\temp\\complementoTimbre2.xml", FileMode.Open);
 
                 // The stamp is read with its own XML namespace. The serialized complement has to
                 // carry that namespace or the stamp fields will not bind.
                 s = new XmlSerializer(typeof(TimbreFiscalDigital), "http://www.sat.gob.mx/TimbreFiscalDigital");
-                TimbreFiscalDigital = (TimbreFiscalDigital)s.Deserialize(fs);
-                fs.Close();
+                using (fs)
+                    TimbreFiscalDigital = (TimbreFiscalDigital)s.Deserialize(fs);
                 fs = null;
             }
 

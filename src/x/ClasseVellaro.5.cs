@@ -185,7 +185,6 @@ namespace x
                 Configuracion.CargarError("ClasseVellaro", "Info", "Factura NO Leida Factura." + NumFactura.ToString() + " Serie." + NumSerie.ToString(), false);
                 Respuesta.NumError = 1;
                 dr.Close();
-                dr = null;
                 return;
             }
 

@@ -78,7 +78,6 @@ namespace x
                 item.MetodoFacturacionE = reader["MetodoFacturacionE"].ToString().Trim();
 
                 reader.Close();
-                reader = null;
 
                 return item;
             }

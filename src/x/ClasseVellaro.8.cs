@@ -99,8 +99,8 @@ namespace x
                     NombreArchivoXML = PathArchivoXML + NombreArchivoXML;
                     file = new System.IO.StreamWriter(NombreArchivoXML, false);
                     serializer = new System.Xml.Serialization.XmlSerializer(Comprobante.GetType());
-                    serializer.Serialize(file, Comprobante, spaces);
-                    file.Close();
+                    using (file)
+                        serializer.Serialize(file, Comprobante, spaces);
 
                     lectura = new System.IO.StreamReader(NombreArchivoXML);
                     textarchivo = ""; 
@@ -380,8 +380,8 @@ namespace x
 
                 // Serialization goes to the final path first. The prefix fix-ups are then applied
                 // by rereading and rewriting the same file.
-                serializer.Serialize(file, ComprobanteI, spaces);
-                file.Close();
+                using (file)
+                    serializer.Serialize(file, ComprobanteI, spaces);
 
                 lectura = new System.IO.StreamReader(NombreArchivo);
                 textarchivo = ""; 

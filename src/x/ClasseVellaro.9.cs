@@ -35,14 +35,16 @@ namespace x
             // any elements after the first are ignored. Every call reuses the same file path.
             XmlSerializer s = new XmlSerializer(Comprobante.Addenda.Any[0].GetType());
             StreamWriter escritor = new StreamWriter("C:\\temp\\complementoAddenda2.xml");
-            s.Serialize(escritor, Comprobante.Addenda.Any[0]);
-            escritor.Close();
+            using (escritor)
+                s.Serialize(escritor, Comprobante.Addenda.Any[0]);
             // This one stream feeds whichever branch runs below. It is closed right after
-            // deserialising, so the file is not held open while the tables are built.
+            // deserialising, an error included, so the file is not held open while the tables are
+            // built.
             System.IO.FileStream leer = new System.IO.FileStream(@"C:\temp\complementoAddenda2.xml", System.IO.FileMode.Open);
             // BuzonFiscal picks the addendum schema for the whole method. Only the matching
             // addendum object gets filled. The other one stays as the empty instance created
             // above.
+            using (leer)
             if (BuzonFiscal)
             {
                 s = new XmlSerializer(typeof(AddendaBuzonFiscalType));
@@ -54,7 +56,6 @@ namespace x
                 s = new XmlSerializer(typeof(AddendaFEC));
                 AddendaFEC = (AddendaFEC)s.Deserialize(leer);
             }
-            leer.Close();
             leer = null;
             //Se define las tablas que habran en el dataset para mostrar en un crystal report
             DataTable TablaInfoCFD = new DataTable("InfoCFD");
