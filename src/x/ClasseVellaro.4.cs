@@ -175,7 +175,7 @@ namespace x
                             NumFactura, NumSerie);
                         Configuracion.CargarError("CancelaCFD", "OK", "WS: NumFactura " + NumFactura.ToString() + ", Serie " +
            NumSerie.ToString(), false);
-                        Respuesta.Descripcion = "Factura Cancelada Correctamente";
+                        if (Respuesta.NumError == 0) Respuesta.Descripcion = "Factura Cancelada Correctamente";
                     }
                     return Respuesta;
                 }
