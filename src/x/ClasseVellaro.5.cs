@@ -17,7 +17,7 @@ namespace x
             // Credit notes ("E") have their own procedures; every other type, traslado ("T")
             // among them, is read from the invoices.
             if (TipoComprobante != "E") objCmd = new SqlCommand("FE_CargarFactura", objConn);
-            else if (TipoComprobante == "E") objCmd = new SqlCommand("FE_CargarNotaCredito", objConn);
+            else objCmd = new SqlCommand("FE_CargarNotaCredito", objConn);
 
             objCmd.CommandType = CommandType.StoredProcedure;
 
@@ -191,7 +191,7 @@ namespace x
             dr.Close();
             //*************************************************************************************
             if (TipoComprobante != "E") objCmd = new SqlCommand("FE_CargarFacturaTimbre", objConn);
-            else if (TipoComprobante == "E") objCmd = new SqlCommand("FE_CargarNotaCreditoTimbre", objConn);
+            else objCmd = new SqlCommand("FE_CargarNotaCreditoTimbre", objConn);
             objCmd.CommandType = CommandType.StoredProcedure;
 
             objParam = new SqlParameter("@NumFactura", SqlDbType.Int);
@@ -270,7 +270,7 @@ namespace x
 
             //*************************************************************************************
             if (TipoComprobante != "E") objCmd = new SqlCommand("FE_CargarFacturaConceptos", objConn);
-            else if (TipoComprobante == "E") objCmd = new SqlCommand("FE_CargarNotaCreditoConceptos", objConn);
+            else objCmd = new SqlCommand("FE_CargarNotaCreditoConceptos", objConn);
             objCmd.CommandType = CommandType.StoredProcedure;
 
             objParam = new SqlParameter("@NumFactura", SqlDbType.Int);
@@ -369,7 +369,7 @@ namespace x
             dr.Close();
             //*************************************************************************************
             if (TipoComprobante != "E") objCmd = new SqlCommand("FE_CargarFacturaImpuestos", objConn);
-            else if (TipoComprobante == "E") objCmd = new SqlCommand("FE_CargarNotaCreditoImpuestos", objConn);
+            else objCmd = new SqlCommand("FE_CargarNotaCreditoImpuestos", objConn);
             objCmd.CommandType = CommandType.StoredProcedure;
 
             objParam = new SqlParameter("@NumFactura", SqlDbType.Int);
