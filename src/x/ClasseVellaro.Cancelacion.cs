@@ -56,19 +56,19 @@ namespace x
             namepaces.Add("ns12", "http://www.sat.gob.mx/implocal");
             xsSubmit.Serialize(myWriter, Comprobante, namepaces);
             myWriter.Close();
-            StreamReader lector1 = new StreamReader(@"C:\temp\ValidandoFacturai.xml");
-            string Cadena1 = "";
-            Cadena1 = lector1.ReadToEnd();
-            lector1.Close();
-            FileStream Escritura1 = new FileStream(@"C:\temp\ValidandoFacturai.xml", FileMode.Create, 
+            StreamReader lector = new StreamReader(@"C:\temp\ValidandoFacturai.xml");
+            string contenido = "";
+            contenido = lector.ReadToEnd();
+            lector.Close();
+            FileStream escritura = new FileStream(@"C:\temp\ValidandoFacturai.xml", FileMode.Create, 
                 FileAccess.Write);
-            StreamWriter Stream1 = new StreamWriter(Escritura1);
+            StreamWriter escritor = new StreamWriter(escritura);
             // The serializer emits schemaLocation as a declared namespace prefix
             // ("xmlns:schemaLocation"); rewriting it to "xsi:schemaLocation" turns it into the
             // schema-location attribute under the xsi prefix added above. FileMode.Create
             // truncates, as the rewritten text is shorter than the original.
-            Stream1.WriteLine(Cadena1.Replace("xmlns:schemaLocation", "xsi:schemaLocation"));
-            Stream1.Close();
+            escritor.WriteLine(contenido.Replace("xmlns:schemaLocation", "xsi:schemaLocation"));
+            escritor.Close();
 
             try
             {
@@ -336,12 +336,12 @@ namespace x
                 ClasseVellaro.SerieElectronica SerieE = new SerieElectronica();
                 SerieE = CargarSerieElectronica(Folio, Serie.Trim());
                 string clave = SerieE.PassKEY;
-                MemoryStream stm = FileToMemory(SerieE.RutaCertificado);
-                MemoryStream stm1 = FileToMemory(SerieE.RutaKEY);
-                byte[] cer_der = stm.ToArray();
-                byte[] key_der = stm1.ToArray();
-                stm.Close();
-                stm1.Close();
+                MemoryStream streamCER = FileToMemory(SerieE.RutaCertificado);
+                MemoryStream streamKEY = FileToMemory(SerieE.RutaKEY);
+                byte[] cer_der = streamCER.ToArray();
+                byte[] key_der = streamKEY.ToArray();
+                streamCER.Close();
+                streamKEY.Close();
 
                 switch (TipoTimbrado.ToUpper().Trim())
                 {
@@ -669,8 +669,8 @@ namespace x
                     string NuevoArchivo = Archivo.Replace(Configuracion.RutaXML, Configuracion.RutaXML + "X");
                     File.Move(Archivo, NuevoArchivo);
                 }
-                string[] ficheros2 = Directory.GetFiles(Configuracion.RutaPDF, Patron + ".pdf", SearchOption.AllDirectories);
-                foreach (string Archivo in ficheros2)
+                string[] ficherosPDF = Directory.GetFiles(Configuracion.RutaPDF, Patron + ".pdf", SearchOption.AllDirectories);
+                foreach (string Archivo in ficherosPDF)
                 {
                     if (Directory.Exists(Configuracion.RutaXML + "X") == false) { Directory.CreateDirectory(Configuracion.RutaXML + "X"); }
                     // PDFs move from under RutaPDF into the RutaXML + "X" tree. Only that root

@@ -210,8 +210,6 @@ namespace x
             if (BuzonFiscal)
             {
 
-                z = 0;
-                z = 0;
                 // Extra entries are matched by trimmed, upper-cased attribute name. Unknown names
                 // are ignored. If a name repeats, the last value wins. If no entry matches, the
                 // column stays DBNull.
@@ -247,12 +245,11 @@ namespace x
             // Text encoded in the verification QR code. The total is padded to 10 integer and 6
             // decimal digits, so 1234.5 becomes "0000001234.500000". It takes the issuer and
             // receiver RFC plus the stamp UUID.
-            string cadenaa = "?re=" + Comprobante.Emisor.rfc + "&rr=" + Comprobante.Receptor.rfc + "&tt=" + Comprobante.total.ToString("0000000000.000000") + "&id=" + TimbreFiscalDigital.UUID;
+            string cadenaQR = "?re=" + Comprobante.Emisor.rfc + "&rr=" + Comprobante.Receptor.rfc + "&tt=" + Comprobante.total.ToString("0000000000.000000") + "&id=" + TimbreFiscalDigital.UUID;
             QRCodeEncoder encoder = null;
             Image img = null;
             encoder = new QRCodeEncoder();
-            string data = cadenaa;
-            img = encoder.Encode(data);
+            img = encoder.Encode(cadenaQR);
             // The image goes through a file named after the UUID in the log folder. It is saved,
             // read back as bytes into the Imagen column, and then deleted; both images are
             // disposed first, which lets go of the file.
@@ -308,8 +305,6 @@ namespace x
 
             if (BuzonFiscal)
             {
-                z = 0;
-                z = 0;
                 // Same trimmed, upper-case matching as above. Only CLAVEPEMEX and NUMES are read
                 // into the issuer row here.
                 for (z = 0; z <= AddendaBuzonFiscalType.Extra.Length - 1; z++)

@@ -27,10 +27,10 @@ namespace x
         {
             try
             {
-                string cadenaOriginalCadisai = "";
-                this.CargarCadenaOriginalVellaro(Comprobante, ref cadenaOriginalCadisai);
+                string cadenaOriginal = "";
+                this.CargarCadenaOriginalVellaro(Comprobante, ref cadenaOriginal);
                 string descripcionBF = "";
-                string str3 = Comprobante.Emisor.rfc.ToString().Trim();
+                string rfcEmisor = Comprobante.Emisor.rfc.ToString().Trim();
                 string serieTexto;
                 if (Comprobante.serie != null)
                 {
@@ -40,17 +40,17 @@ namespace x
                 {
                     serieTexto = "S";
                 }
-                string str4 = Comprobante.folio.ToString().Trim().PadLeft(8, '0');
-                string str5 = Comprobante.Receptor.rfc.ToString().Trim();
-                string str6 = string.Concat(new string[] { str3, "_", serieTexto, "_", str4, "_", str5, ".xml" });
-                descripcionBF = string.Concat(new string[] { str3, "_", serieTexto, "_", str4, "_", str5 });
+                string folioTexto = Comprobante.folio.ToString().Trim().PadLeft(8, '0');
+                string rfcReceptor = Comprobante.Receptor.rfc.ToString().Trim();
+                string nombreArchivo = rfcEmisor + "_" + serieTexto + "_" + folioTexto + "_" + rfcReceptor + ".xml";
+                descripcionBF = rfcEmisor + "_" + serieTexto + "_" + folioTexto + "_" + rfcReceptor;
                 // CrearArchivoXML can return a different path than the name passed in. The
                 // returned value is the one reported in Descripcion.
-                str6 = this.CrearArchivoXML(Comprobante, str6, true);
+                nombreArchivo = this.CrearArchivoXML(Comprobante, nombreArchivo, true);
                 this.Respuesta.NumError = 0;
-                this.Respuesta.Descripcion = str6;
+                this.Respuesta.Descripcion = nombreArchivo;
                 this.Respuesta.DescripcionBF = descripcionBF;
-                this.GeneraCFD_OK_CreandoXML(NumTransaccion, NumFactura, NumSerie, cadenaOriginalCadisai, descripcionBF, Comprobante.noCertificado, Comprobante.fecha);
+                this.GeneraCFD_OK_CreandoXML(NumTransaccion, NumFactura, NumSerie, cadenaOriginal, descripcionBF, Comprobante.noCertificado, Comprobante.fecha);
                 return this.Respuesta;
             }
             catch (Exception exception)
@@ -113,10 +113,9 @@ namespace x
                 // The unsealed-stamp XML written here is the file every provider branch reads and
                 // sends.
                 string nombreArchivoTimbrado = this.CrearArchivoXMLi(Comprobante, nombreArchivoXML, TipoTimbrado, false, false);
-                string str11 = TipoTimbrado;
-                if (str11 != null)
+                if (TipoTimbrado != null)
                 {
-                    switch (str11)
+                    switch (TipoTimbrado)
                     {
                         case "TF":
                             #region TF
@@ -226,8 +225,7 @@ namespace x
                                 // instead of stopping the parse.
                                 foreach (XmlNode nodo in xmlTimbrado)
                                 {
-                                    string str13 = nodo.Name.Trim().ToUpper();
-                                    switch (str13)
+                                    switch (nodo.Name.Trim().ToUpper())
                                     {
                                         case "ID":
                                             try
@@ -363,11 +361,11 @@ namespace x
                                 }
                                 this.CargarTimbradoPR(respuestaPR, ref timbre);
                             }
-                            catch (Exception exception5)
+                            catch (Exception exception)
                             {
-                                Configuracion.CargarError("TimbrandoCFD", "ERROR", exception5.Message, false);
+                                Configuracion.CargarError("TimbrandoCFD", "ERROR", exception.Message, false);
                                 this.Respuesta.NumError = 1;
-                                this.Respuesta.Descripcion = exception5.Message;
+                                this.Respuesta.Descripcion = exception.Message;
                             }
                             Configuracion.CargarError("TimbrandoCFD", "INFO", "Terminando de consumir WS, SF", false);
                             #endregion
@@ -402,11 +400,11 @@ namespace x
                                 // computed locally is copied in before the stamp is saved.
                                 timbre.selloCFD = Comprobante.sello;
                             }
-                            catch (Exception exception4)
+                            catch (Exception exception)
                             {
-                                Configuracion.CargarError("TimbrandoCFD", "ERROR", exception4.Message, false);
+                                Configuracion.CargarError("TimbrandoCFD", "ERROR", exception.Message, false);
                                 this.Respuesta.NumError = 1;
-                                this.Respuesta.Descripcion = exception4.Message;
+                                this.Respuesta.Descripcion = exception.Message;
                             }
                             Configuracion.CargarError("TimbrandoCFD", "INFO", "Terminando de consumir WS, SF", false);
                             #endregion
@@ -421,10 +419,10 @@ namespace x
                 }
                 return this.Respuesta;
             }
-            catch (Exception exception6)
+            catch (Exception exception)
             {
                 this.Respuesta.NumError = 1;
-                this.Respuesta.Descripcion = exception6.Message;
+                this.Respuesta.Descripcion = exception.Message;
                 return this.Respuesta;
             }
         }
@@ -485,10 +483,10 @@ namespace x
                     this.Respuesta.Descripcion = exception.Message;
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
                 this.Respuesta.NumError = 1;
-                this.Respuesta.Descripcion = exception2.Message;
+                this.Respuesta.Descripcion = exception.Message;
             }
             return this.Respuesta;
         }
@@ -599,7 +597,7 @@ namespace x
             {
                 XmlSerializer serializer = new XmlSerializer(Timbre.GetType(), "http://www.sat.gob.mx/TimbreFiscalDigital");
                 StreamWriter writer = new StreamWriter(@"C:\temp\complementoTimbre.xml");
-                serializer.Serialize((TextWriter)writer, Timbre);
+                serializer.Serialize(writer, Timbre);
                 writer.Close();
                 XmlDocument document = new XmlDocument();
                 document.Load(@"C:\temp\complementoTimbre.xml");
@@ -663,13 +661,13 @@ namespace x
         private MemoryStream FileToMemory(string Filename)
         {
             FileStream stream = new FileStream(Filename, FileMode.Open);
-            MemoryStream stream2 = new MemoryStream();
+            MemoryStream memoryStream = new MemoryStream();
             byte[] buffer = new byte[stream.Length];
             // A single Read call is relied on to return the whole file.
             stream.Read(buffer, 0, buffer.Length);
             stream.Close();
-            stream2.Write(buffer, 0, buffer.Length);
-            return stream2;
+            memoryStream.Write(buffer, 0, buffer.Length);
+            return memoryStream;
         }
 
         /// <summary>
@@ -752,7 +750,7 @@ namespace x
             namespaces.Add("ns9", "http://www.sat.gob.mx/terceros");
             namespaces.Add("ns10", "http://www.sat.gob.mx/ecc");
             namespaces.Add("ns12", "http://www.sat.gob.mx/implocal");
-            serializer.Serialize((TextWriter)writer, Comprobante, namespaces);
+            serializer.Serialize(writer, Comprobante, namespaces);
             writer.Close();
             StreamReader reader = new StreamReader(@"C:\temp\ValidandoFactura.xml");
             string xml = "";
@@ -761,9 +759,9 @@ namespace x
             // Create truncates the file: the rewritten text is two characters shorter, which the
             // longer Windows line end made up for only there.
             FileStream stream = new FileStream(@"C:\temp\ValidandoFactura.xml", FileMode.Create, FileAccess.Write);
-            StreamWriter writer2 = new StreamWriter(stream);
-            writer2.WriteLine(xml.Replace("xmlns:schemaLocation", "xsi:schemaLocation"));
-            writer2.Close();
+            StreamWriter escritor = new StreamWriter(stream);
+            escritor.WriteLine(xml.Replace("xmlns:schemaLocation", "xsi:schemaLocation"));
+            escritor.Close();
             try
             {
                 XmlSchemaSet schemas = new XmlSchemaSet();
@@ -773,10 +771,10 @@ namespace x
                 rs.Schemas = schemas;
                 rs.ValidationType = ValidationType.Schema;
                 string xmlValidar = ModuloSeguridad.GetFileString(@"C:\temp\ValidandoFactura.xml");
-                XmlReader reader3 = XmlReader.Create(new StringReader(xmlValidar), rs);
+                XmlReader lector = XmlReader.Create(new StringReader(xmlValidar), rs);
                 // Reading to the end is what triggers validation. Without ValidationEventHandler,
                 // the first schema error throws XmlSchemaException.
-                while (reader3.Read())
+                while (lector.Read())
                 {
                 }
                 this.Respuesta.NumError = 0;

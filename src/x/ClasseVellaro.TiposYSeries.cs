@@ -482,7 +482,6 @@ namespace x
             SqlDataAdapter ada = new SqlDataAdapter(objCmd);
             ada.SelectCommand.CommandType = CommandType.StoredProcedure;            
             DataSet ds = new DataSet();
-            string str;
             try
             {
                 // ConnectionString can only be changed while the connection is closed, so an open
@@ -503,8 +502,7 @@ namespace x
             }       
             catch (Exception exe)
             {
-                str = exe.Message;
-                Configuracion.CargarError("ClasseVellaro", "ERROR", str, false);
+                Configuracion.CargarError("ClasseVellaro", "ERROR", exe.Message, false);
             }
 
             return ds;
@@ -521,7 +519,6 @@ namespace x
             SqlDataAdapter ada = new SqlDataAdapter(objCmd);
             ada.SelectCommand.CommandType = CommandType.StoredProcedure;            
             DataSet ds = new DataSet();
-            string str;
             try
             {
                 if (objConn.State == ConnectionState.Open)
@@ -537,7 +534,6 @@ namespace x
             }
             catch (Exception exe)
             {
-                str = exe.Message;
                 throw exe;
             }
 
