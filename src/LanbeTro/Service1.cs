@@ -21,7 +21,7 @@ namespace LanbeTro
         /// </summary>
         x.ClasseVellaro.RespuestaFuncion Respuesta = new x.ClasseVellaro.RespuestaFuncion();
         x.ClasseVellaro.RespuestaFuncion RespuestaCorreos = new x.ClasseVellaro.RespuestaFuncion();
-        private System.Timers.Timer testTimer = new System.Timers.Timer();
+        private System.Timers.Timer TimerFacturas = new System.Timers.Timer();
         private System.Timers.Timer TimerCorreos = new System.Timers.Timer();
         private System.ComponentModel.IContainer components = null;
         private BackgroundWorker ProcesoFacturas = new BackgroundWorker();
@@ -38,12 +38,12 @@ namespace LanbeTro
                 Service1 myService = new Service1();
                 Configuracion.EscribirENBitacora("ServiceName:" + myService.ServiceName.ToString());
 
-                myService.testTimer.Enabled = true;
-                myService.testTimer.Interval = 1000; //Number in milisecinds, 2000 = 2 Seconds       
+                myService.TimerFacturas.Enabled = true;
+                myService.TimerFacturas.Interval = 1000; //Number in milisecinds, 2000 = 2 Seconds       
                 myService.TimerCorreos.Enabled = true;
                 myService.TimerCorreos.Interval = 1000; //Number in milisecinds, 2000 = 2 Seconds       
                 
-                myService.testTimer.Elapsed += new System.Timers.ElapsedEventHandler(myService.testTimer_Elapsed);
+                myService.TimerFacturas.Elapsed += new System.Timers.ElapsedEventHandler(myService.TimerFacturas_Elapsed);
                 myService.TimerCorreos.Elapsed += new System.Timers.ElapsedEventHandler(myService.TimerCorreos_Elapsed);
                 Console.ReadLine();
             }
@@ -134,7 +134,7 @@ namespace LanbeTro
                     llamada_ClasseVellaro.ReactivarTransaccionesProceso();
                     llamada_ClasseVellaro.Destruir();
                     llamada_ClasseVellaro = null;
-                    testTimer.Start();
+                    TimerFacturas.Start();
                     TimerCorreos.Start();
                     return true ;
                 }
@@ -171,9 +171,9 @@ namespace LanbeTro
         /// The timer is switched off first so that a slow pass is not overlapped by the next
         /// Elapsed event, which System.Timers.Timer raises on a pool thread.
         /// </summary>
-        private void testTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void TimerFacturas_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            testTimer.Enabled = false;
+            TimerFacturas.Enabled = false;
             bool enviado = false;
             
             // Heartbeat written on every pass, before the query, so it still moves when the query
@@ -292,11 +292,11 @@ namespace LanbeTro
 
             // When a job was dispatched the timer stays off. The worker's RunWorkerCompleted
             // handler turns it back on.
-            if (!enviado) testTimer.Enabled = true;
+            if (!enviado) TimerFacturas.Enabled = true;
         }
 
         /// <summary>
-        /// Mail counterpart of testTimer_Elapsed. Only EnviarCFD rows are dispatched; the other
+        /// Mail counterpart of TimerFacturas_Elapsed. Only EnviarCFD rows are dispatched; the other
         /// operations are skipped.
         /// </summary>
         private void TimerCorreos_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -455,7 +455,7 @@ namespace LanbeTro
         {
             if (e.Error != null) Configuracion.CargarError("Principal", "Error", e.Error.Message, false);
             Respuesta = null;
-            testTimer.Enabled = true;
+            TimerFacturas.Enabled = true;
         }
 
         private void ProcesoCorreo_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

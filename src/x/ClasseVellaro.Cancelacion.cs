@@ -43,18 +43,18 @@ namespace x
             Comprobante.Complemento = null;
             Comprobante.Addenda = null;
             if (Directory.Exists(@"C:\temp\") == false) { Directory.CreateDirectory(@"C:\temp\"); }
-            XmlSerializer xsSubmit = new XmlSerializer(Comprobante.GetType(),"http://www.sat.gob.mx/cfd/3");
+            XmlSerializer serializer = new XmlSerializer(Comprobante.GetType(),"http://www.sat.gob.mx/cfd/3");
             StreamWriter myWriter = new StreamWriter(@"C:\temp\ValidandoFacturai.xml");
-            XmlSerializerNamespaces namepaces = new XmlSerializerNamespaces();
-            namepaces.Add("ns6", "http://addenda.example/fec/addenda/1");
-            namepaces.Add("schemaLocation", "http://www.sat.gob.mx/cfd/3 http://www.sat.gob.mx/sitio_internet/cfd/2/cfdv32.xsd http://addenda.example/fec/addenda/1 http://addenda.example/fec/addenda/1/Addenda_FEC_v1.0.xsd");
-            namepaces.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
-            namepaces.Add("ns7", "http://www.sat.gob.mx/psgecfd");
-            namepaces.Add("ns8", "http://www.sat.gob.mx/detallista");
-            namepaces.Add("ns9", "http://www.sat.gob.mx/terceros");
-            namepaces.Add("ns10", "http://www.sat.gob.mx/ecc");
-            namepaces.Add("ns12", "http://www.sat.gob.mx/implocal");
-            xsSubmit.Serialize(myWriter, Comprobante, namepaces);
+            XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
+            namespaces.Add("ns6", "http://addenda.example/fec/addenda/1");
+            namespaces.Add("schemaLocation", "http://www.sat.gob.mx/cfd/3 http://www.sat.gob.mx/sitio_internet/cfd/2/cfdv32.xsd http://addenda.example/fec/addenda/1 http://addenda.example/fec/addenda/1/Addenda_FEC_v1.0.xsd");
+            namespaces.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
+            namespaces.Add("ns7", "http://www.sat.gob.mx/psgecfd");
+            namespaces.Add("ns8", "http://www.sat.gob.mx/detallista");
+            namespaces.Add("ns9", "http://www.sat.gob.mx/terceros");
+            namespaces.Add("ns10", "http://www.sat.gob.mx/ecc");
+            namespaces.Add("ns12", "http://www.sat.gob.mx/implocal");
+            serializer.Serialize(myWriter, Comprobante, namespaces);
             myWriter.Close();
             StreamReader lector = new StreamReader(@"C:\temp\ValidandoFacturai.xml");
             string contenido = "";
@@ -73,14 +73,14 @@ namespace x
             try
             {
                 XmlSchemaSet XmlSchemaSet = new XmlSchemaSet();
-                using (StreamReader configurationSchema = new StreamReader(Configuracion.RutaAplicacion + @"\cfdv32.xsd"))
-                    XmlSchemaSet.Add("http://www.sat.gob.mx/cfd/3", XmlReader.Create(configurationSchema));
+                using (StreamReader esquema = new StreamReader(Configuracion.RutaAplicacion + @"\cfdv32.xsd"))
+                    XmlSchemaSet.Add("http://www.sat.gob.mx/cfd/3", XmlReader.Create(esquema));
                 // Set the validation settings.
 
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.Schemas = XmlSchemaSet;
                 settings.ValidationType = ValidationType.Schema;
-                string xml = ModuloSeguridad.GetFileString(@"C:\temp\ValidandoFacturai.xml").ToString();
+                string xml = ModuloSeguridad.GetFileString(@"C:\temp\ValidandoFacturai.xml");
                 XmlReader xmlReader = XmlReader.Create(new StringReader(xml), settings);
                 while (xmlReader.Read()) ; 
                 Respuesta.NumError = 0;
@@ -96,7 +96,7 @@ namespace x
             }
         }
         
-        static void booksSettingsValidationEventHandler(object sender, ValidationEventArgs e)
+        static void ValidacionEventHandler(object sender, ValidationEventArgs e)
         {
             if (e.Severity == XmlSeverityType.Warning)
             {

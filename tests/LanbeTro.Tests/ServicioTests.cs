@@ -32,7 +32,7 @@ namespace LanbeTro.Tests
 
             int NumTransaccion = Entorno.Encolar("GeneraCFD", 1);
             Entorno.Valor("delete from Transacciones where NumFactura = 2");
-            typeof(Service1).GetMethod("testTimer_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { null, null });
+            typeof(Service1).GetMethod("TimerFacturas_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { null, null });
             for (int i = 0; i < 60 && Entorno.Valor("select Estatus from Transacciones where NumTransaccion = @p0", NumTransaccion) != "O"; i++) Thread.Sleep(500);
             Assert.Equal("O", Entorno.Valor("select Estatus from Transacciones where NumTransaccion = @p0", NumTransaccion));
             Assert.Single(Directory.GetFiles("C:/temp/pdf", "*.pdf", SearchOption.AllDirectories));
@@ -40,8 +40,8 @@ namespace LanbeTro.Tests
 
         private bool PasaYEspera()
         {
-            FieldInfo Timer = typeof(Service1).GetField("testTimer", BindingFlags.NonPublic | BindingFlags.Instance);
-            typeof(Service1).GetMethod("testTimer_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { null, null });
+            FieldInfo Timer = typeof(Service1).GetField("TimerFacturas", BindingFlags.NonPublic | BindingFlags.Instance);
+            typeof(Service1).GetMethod("TimerFacturas_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { null, null });
             for (int i = 0; i < 60 && !((System.Timers.Timer)Timer.GetValue(this)).Enabled; i++) Thread.Sleep(500);
             return ((System.Timers.Timer)Timer.GetValue(this)).Enabled;
         }
