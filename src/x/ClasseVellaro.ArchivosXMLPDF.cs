@@ -62,7 +62,7 @@ namespace x
                 System.Xml.Serialization.XmlSerializer serializer; 
                 System.IO.StreamReader lectura;
                 string textarchivo;
-                System.IO.FileStream entrada;
+                System.IO.FileStream salida;
                 System.IO.StreamWriter escritura; 
 
                 // The XML folder is RutaXML plus a year-month subfolder with the month padded to
@@ -110,8 +110,8 @@ namespace x
 
                     // The file is written a second time with the patched text. It is reopened for
                     // writing only after the reader above has been closed.
-                    entrada = new System.IO.FileStream(NombreArchivoXML, System.IO.FileMode.Create, System.IO.FileAccess.Write); 
-                    escritura = new System.IO.StreamWriter(entrada);
+                    salida = new System.IO.FileStream(NombreArchivoXML, System.IO.FileMode.Create, System.IO.FileAccess.Write); 
+                    escritura = new System.IO.StreamWriter(salida);
                     // XmlSerializerNamespaces can only declare prefixes, so the schema location
                     // goes in as a fake "schemaLocation" prefix. This text replace turns the
                     // xmlns:schemaLocation declaration into the xsi:schemaLocation attribute. The
@@ -336,7 +336,7 @@ namespace x
                 System.IO.StreamWriter file;
                 System.IO.StreamReader lectura;
                 string textarchivo;
-                System.IO.FileStream entrada;
+                System.IO.FileStream salida;
                 System.IO.StreamWriter escritura; 
                 System.Xml.Serialization.XmlSerializerNamespaces spaces; 
 
@@ -388,8 +388,8 @@ namespace x
                 textarchivo = lectura.ReadToEnd();
                 lectura.Close();
 
-                entrada = new System.IO.FileStream(NombreArchivo, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                escritura = new System.IO.StreamWriter(entrada);
+                salida = new System.IO.FileStream(NombreArchivo, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                escritura = new System.IO.StreamWriter(salida);
                 // Same rewrite as the other XML method: the fake schemaLocation prefix becomes
                 // xsi:schemaLocation. The root element gets the cfdi prefix on both its opening
                 // and closing tags. The text "version=\"1.0\" UUID" marks the stamp element, and

@@ -646,14 +646,7 @@ namespace x
         {
             try
             {
-                string Patron;
-                string[] Cadena = new string[5];
-                Cadena[0] = "*_S";
-                Cadena[1] = SerieE.Trim();
-                Cadena[2] = "_";
-                Cadena[3] = NumFacturaE.ToString().Trim().PadLeft(8, '0');
-                Cadena[4] = "*_*";
-                Patron = string.Concat(Cadena);
+                string Patron = "*_S" + SerieE.Trim() + "_" + NumFacturaE.ToString().Trim().PadLeft(8, '0') + "*_*";
                 string[] ficheros = Directory.GetFiles(Configuracion.RutaXML, Patron + ".xml", SearchOption.AllDirectories);
                 foreach (string Archivo in ficheros)
                 {
@@ -702,7 +695,7 @@ namespace x
             X509Certificate cer = new X509Certificate(Configuracion.RutaCertificado, Configuracion.PassCertificado);
             Cliente.ClientCertificates.Add(cer);
             RequestReporteMensualType _RequestReporteMensual = new RequestReporteMensualType();
-            _RequestReporteMensual.rfcEmisor = CargarRFCEmisor(); ;
+            _RequestReporteMensual.rfcEmisor = CargarRFCEmisor();
             _RequestReporteMensual.anio = anio;
             _RequestReporteMensual.mes = mes;
             ResponseReporteMensualType RespuestaWS = Cliente.GeneraReporteMensual(_RequestReporteMensual);

@@ -154,7 +154,6 @@ namespace x
                 FacturaVellaro.TotalIVA = Math.Round(Decimal.Parse(dr["TotalIVA"].ToString()), 2);
                 FacturaVellaro.Total = Math.Round(Decimal.Parse(dr["Total"].ToString()), 2);
                 FacturaVellaro.TotalIEPS = Math.Round(Decimal.Parse(dr["TotalIEPS"].ToString()), 2);
-                FacturaVellaro.SubTotal = Math.Round(Decimal.Parse(dr["SubTotal"].ToString()), 2);
 
 
                 FacturaVellaro.FechaEmision = DateTime.Parse(dr["FechaEmision"].ToString());
@@ -332,12 +331,12 @@ namespace x
                     else
                     {
                         Concepto = new ConceptoComplexType();
-                        decimal TempCadena = Decimal.Parse(dr["Cantidad"].ToString());
+                        decimal CantidadLeida = Decimal.Parse(dr["Cantidad"].ToString());
                         // Formatting to "N4" and parsing back rounds the quantity to four decimals
                         // through the current culture. For example, 2.345678 becomes "2.3457" and
                         // then 2.3457. The "N" format inserts group separators, so parsing relies
                         // on the same culture reading them back.
-                        Concepto.cantidad = Decimal.Parse(TempCadena.ToString("N4"));
+                        Concepto.cantidad = Decimal.Parse(CantidadLeida.ToString("N4"));
                         Concepto.descripcion = dr["Descripcion"].ToString().Trim();
                         // The unit price is rounded to 6 places and then re-parsed from "N6",
                         // which fixes its scale at six decimals. For example, 12.5 becomes
@@ -481,7 +480,7 @@ namespace x
             // Folio numbers are only loaded for invoices and never for credit notes.
             if (TipoComprobante == "I")
             {
-                string ArchivosFolios = "";
+                string NumerosFolio = "";
 
                 //*************************************************************************************
                 objCmd = new SqlCommand("FE_CargarFacturaNumerosFolio", objConn);
@@ -515,11 +514,11 @@ namespace x
                     {
                         // The NumMov values are joined with single spaces, for example "101 102
                         // 105". If there are no rows, NumerosDeFolio is left unchanged.
-                        if (ArchivosFolios != "") ArchivosFolios += " ";
-                        ArchivosFolios += dr["NumMov"].ToString().Trim();
+                        if (NumerosFolio != "") NumerosFolio += " ";
+                        NumerosFolio += dr["NumMov"].ToString().Trim();
                         i++;
                     } while (dr.Read());
-                    FacturaVellaro.NumerosDeFolio = ArchivosFolios;
+                    FacturaVellaro.NumerosDeFolio = NumerosFolio;
                 }
                 dr.Close();
             }

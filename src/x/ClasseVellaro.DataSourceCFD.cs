@@ -241,11 +241,11 @@ namespace x
             // Regimes are joined with commas in their array order, for example "A,B". The column
             // starts empty so the first regime gets no leading comma.
             dr[23] = "";
-            foreach (ComprobanteEmisorRegimenFiscal vekr in Comprobante.Emisor.RegimenFiscal)
+            foreach (ComprobanteEmisorRegimenFiscal regimen in Comprobante.Emisor.RegimenFiscal)
             {
                 if (dr[23] != "") dr[23] += ",";
 
-                dr[23] += vekr.Regimen;
+                dr[23] += regimen.Regimen;
             }
             dr[24] = Comprobante.LugarExpedicion;
             dr[25] = 1;
@@ -411,7 +411,7 @@ namespace x
             TablaConcepto.Columns.Add(new DataColumn("Conceptos_id", typeof(int)));
             // Writes one row per item in array order. Every row links to the single Conceptos row
             // through id 1.
-            for (i = 0; !(i > Comprobante.Conceptos.Length - 1); i += 1)
+            for (i = 0; i < Comprobante.Conceptos.Length; i++)
             {
                 dr = TablaConcepto.NewRow();
                 dr[0] = Comprobante.Conceptos[i].importe;
@@ -427,7 +427,7 @@ namespace x
             // Pads the item table with blank rows up to index 10, so there are 11 rows in all. For
             // example, 3 items give 8 blank rows. With 11 or more items the loop does not run and
             // no padding is added.
-            for (i = Comprobante.Conceptos.Length; !(i > 10); i += 1)
+            for (i = Comprobante.Conceptos.Length; i <= 10; i++)
             {               
                 dr = TablaConcepto.NewRow();
                 dr[0] = "";
@@ -474,7 +474,7 @@ namespace x
             // schema keeps the table.
             if (Comprobante.Impuestos.Traslados != null)
             {
-                for (i = 0; !(i > Comprobante.Impuestos.Traslados.Length - 1); i += 1)
+                for (i = 0; i < Comprobante.Impuestos.Traslados.Length; i++)
                 {
                     dr = TablaTraslado.NewRow();
                     dr[0] = Comprobante.Impuestos.Traslados[i].importe;
@@ -502,7 +502,7 @@ namespace x
             // When there are no retentions, the table is still added with no rows, like Traslado.
             if (Comprobante.Impuestos.Retenciones != null)
             {
-                for (i = 0; !(i > Comprobante.Impuestos.Retenciones.Length - 1); i += 1)
+                for (i = 0; i < Comprobante.Impuestos.Retenciones.Length; i++)
                 {
                     dr = TablaRetencion.NewRow();
                     dr[0] = Comprobante.Impuestos.Retenciones[i].importe;

@@ -97,7 +97,7 @@ namespace x
             DataTable CFD = new DataTable("CFD");
             DataTable TimbreFiscalDigitali = new DataTable("TimbreFiscalDigital");
             DataRow Row = null;
-            DataSet htmlDataSet = new DataSet("ResponseGeneraCFD");
+            DataSet ds = new DataSet("ResponseGeneraCFD");
 
             TimbreFiscalDigitali.Columns.Add(new DataColumn("version", typeof(string)));
             TimbreFiscalDigitali.Columns.Add(new DataColumn("UUID", typeof(string)));
@@ -123,7 +123,7 @@ namespace x
             Row[6] = sCadena;
             Row[7] = 1;
             TimbreFiscalDigitali.Rows.Add(Row);
-            htmlDataSet.Tables.Add(TimbreFiscalDigitali);
+            ds.Tables.Add(TimbreFiscalDigitali);
 
             InfoCFD.Columns.Add(new DataColumn("selloPACFD", typeof(string)));
             InfoCFD.Columns.Add(new DataColumn("noCertificado", typeof(string)));
@@ -144,7 +144,7 @@ namespace x
             Row[5] = Comprobante.serie;
             Row[6] = 1;
             InfoCFD.Rows.Add(Row);
-            htmlDataSet.Tables.Add(InfoCFD);
+            ds.Tables.Add(InfoCFD);
 
             InfoEspecial.Columns.Add(new DataColumn("valor", typeof(string)));
             InfoEspecial.Columns.Add(new DataColumn("atributo", typeof(string)));
@@ -165,7 +165,7 @@ namespace x
                 Row[2] = 1;
                 InfoEspecial.Rows.Add(Row);
             }
-            htmlDataSet.Tables.Add(InfoEspecial);
+            ds.Tables.Add(InfoEspecial);
 
             Comprobantei.Columns.Add(new DataColumn("tipoDeComprobante", typeof(string)));
             Comprobantei.Columns.Add(new DataColumn("metodoDePago", typeof(string)));
@@ -184,7 +184,7 @@ namespace x
             Comprobantei.Columns.Add(new DataColumn("RefID", typeof(string)));
             Comprobantei.Columns.Add(new DataColumn("NumerosFolio", typeof(string)));
             Comprobantei.Columns.Add(new DataColumn("InformacionAdicional", typeof(string)));
-            Comprobantei.Columns.Add(new DataColumn("Imagen", typeof(byte[]))); ;
+            Comprobantei.Columns.Add(new DataColumn("Imagen", typeof(byte[])));
             Comprobantei.Columns.Add(new DataColumn("CantidadConLetra", typeof(string)));
             Comprobantei.Columns.Add(new DataColumn("TotalIEPS", typeof(decimal)));
             Comprobantei.Columns.Add(new DataColumn("NumCtaPago", typeof(string)));
@@ -289,7 +289,7 @@ namespace x
             Row[23] = Comprobante.LugarExpedicion;
             Row[24] = 1;
             Comprobantei.Rows.Add(Row);
-            htmlDataSet.Tables.Add(Comprobantei);
+            ds.Tables.Add(Comprobantei);
 
             Emisor.Columns.Add(new DataColumn("nombre", typeof(string)));
             Emisor.Columns.Add(new DataColumn("rfc", typeof(string)));
@@ -335,7 +335,7 @@ namespace x
             Row[6] = 1;
             Row[7] = 1;
             Emisor.Rows.Add(Row);
-            htmlDataSet.Tables.Add(Emisor);
+            ds.Tables.Add(Emisor);
 
             DomicilioFiscal.Columns.Add(new DataColumn("codigoPostal", typeof(string)));
             DomicilioFiscal.Columns.Add(new DataColumn("pais", typeof(string)));
@@ -357,7 +357,7 @@ namespace x
             Row[6] = Comprobante.Emisor.DomicilioFiscal.calle;
             Row[7] = 1;
             DomicilioFiscal.Rows.Add(Row);
-            htmlDataSet.Tables.Add(DomicilioFiscal);
+            ds.Tables.Add(DomicilioFiscal);
 
             ExpedidoEn.Columns.Add(new DataColumn("codigoPostal", typeof(string)));
             ExpedidoEn.Columns.Add(new DataColumn("pais", typeof(string)));
@@ -375,7 +375,7 @@ namespace x
             Row[5] = Comprobante.Emisor.ExpedidoEn.calle;
             Row[6] = 1;
             ExpedidoEn.Rows.Add(Row);
-            htmlDataSet.Tables.Add(ExpedidoEn);
+            ds.Tables.Add(ExpedidoEn);
 
             Receptor.Columns.Add(new DataColumn("nombre", typeof(string)));
             Receptor.Columns.Add(new DataColumn("rfc", typeof(string)));
@@ -401,7 +401,7 @@ namespace x
             Row[4] = 1;
             Row[5] = 1;
             Receptor.Rows.Add(Row);
-            htmlDataSet.Tables.Add(Receptor);
+            ds.Tables.Add(Receptor);
 
             Domicilio.Columns.Add(new DataColumn("codigoPostal", typeof(string)));
             Domicilio.Columns.Add(new DataColumn("pais", typeof(string)));
@@ -423,7 +423,7 @@ namespace x
             Row[6] = Comprobante.Receptor.Domicilio.calle;
             Row[7] = 1;
             Domicilio.Rows.Add(Row);
-            htmlDataSet.Tables.Add(Domicilio);
+            ds.Tables.Add(Domicilio);
 
             // A single parent row. All Concepto rows point to it through Conceptos_id 1.
             Conceptos.Columns.Add(new DataColumn("Conceptos_Id", typeof(int)));
@@ -432,7 +432,7 @@ namespace x
             Row[0] = 1;
             Row[1] = 1;
             Conceptos.Rows.Add(Row);
-            htmlDataSet.Tables.Add(Conceptos);
+            ds.Tables.Add(Conceptos);
 
             Concepto.Columns.Add(new DataColumn("importe", typeof(decimal)));
             Concepto.Columns.Add(new DataColumn("valorUnitario", typeof(decimal)));
@@ -471,7 +471,7 @@ namespace x
                 Row[6] = 1;
                 Concepto.Rows.Add(Row);
             }
-            htmlDataSet.Tables.Add(Concepto);
+            ds.Tables.Add(Concepto);
 
             Impuestos.Columns.Add(new DataColumn("totalImpuestosTrasladados", typeof(decimal)));
             Impuestos.Columns.Add(new DataColumn("totalImpuestosRetenidos", typeof(decimal)));
@@ -484,7 +484,7 @@ namespace x
             Row[2] = 1;
             Row[3] = 1;
             Impuestos.Rows.Add(Row);
-            htmlDataSet.Tables.Add(Impuestos);
+            ds.Tables.Add(Impuestos);
 
             // One header row links the Traslado rows to the taxes row through Traslados_id 1.
             Traslados.Columns.Add(new DataColumn("Impuestos_Id", typeof(int)));
@@ -493,7 +493,7 @@ namespace x
             Row[0] = 1;
             Row[1] = 1;
             Traslados.Rows.Add(Row);
-            htmlDataSet.Tables.Add(Traslados);
+            ds.Tables.Add(Traslados);
 
             Traslado.Columns.Add(new DataColumn("importe", typeof(decimal)));
             Traslado.Columns.Add(new DataColumn("tasa", typeof(string)));
@@ -514,7 +514,7 @@ namespace x
                     Traslado.Rows.Add(Row);
                 }
             }
-            htmlDataSet.Tables.Add(Traslado);
+            ds.Tables.Add(Traslado);
 
             // One header row links the Retencion rows through Retenciones_id 1.
             Retenciones.Columns.Add(new DataColumn("Impuestos_Id", typeof(int)));
@@ -523,7 +523,7 @@ namespace x
             Row[0] = 1;
             Row[1] = 1;
             Retenciones.Rows.Add(Row);
-            htmlDataSet.Tables.Add(Retenciones);
+            ds.Tables.Add(Retenciones);
 
             Retencion.Columns.Add(new DataColumn("importe", typeof(decimal)));
             Retencion.Columns.Add(new DataColumn("impuesto", typeof(string)));
@@ -540,11 +540,11 @@ namespace x
                     Retencion.Rows.Add(Row);
                 }
             }
-            htmlDataSet.Tables.Add(Retencion);
+            ds.Tables.Add(Retencion);
 
             // Table names match the DataTable names given above. The report finds each table by
             // name, and the DataSet name is ResponseGeneraCFD.
-            return htmlDataSet;
+            return ds;
         }
     }
 }

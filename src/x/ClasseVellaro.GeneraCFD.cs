@@ -172,14 +172,14 @@ namespace x
 
         protected bool CrearReporteMovimientosFactura(int NumFactura, int NumSerie)
         { 
-            CrystalDecisions.CrystalReports.Engine.ReportDocument LectorPDF = new CrystalDecisions.CrystalReports.Engine.ReportDocument();
+            CrystalDecisions.CrystalReports.Engine.ReportDocument Report = new CrystalDecisions.CrystalReports.Engine.ReportDocument();
             try {
 
-                LectorPDF.Load(Configuracion.RutaAplicacion + "\\ReporteMovimientosFactura.rpt");
+                Report.Load(Configuracion.RutaAplicacion + "\\ReporteMovimientosFactura.rpt");
 
-				LectorPDF.SetDataSource(CreateDataSourceRM(NumFactura, NumSerie));
+				Report.SetDataSource(CreateDataSourceRM(NumFactura, NumSerie));
 
-				LectorPDF.ExportToDisk(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat, "C:\\temp\\ReporteMovimientosFactura.pdf");
+				Report.ExportToDisk(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat, "C:\\temp\\ReporteMovimientosFactura.pdf");
 
             }
             catch (Exception e)
@@ -189,8 +189,8 @@ namespace x
             }
             finally
             {
-                LectorPDF.Close();
-                LectorPDF = null;
+                Report.Close();
+                Report = null;
             }
 
             return true;

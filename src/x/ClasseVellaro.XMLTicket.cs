@@ -28,14 +28,14 @@ namespace x
                 String serie = "";
                 String RFC;
                 String RFCReceptor;
-                String Tick;
+                String FolioArchivo;
                 String NoCertificado;
             	SerieElectronica s;                
-                String InfoXML = "";
+                String RefID = "";
 
                 if (Timbrado == false)
                 {
-                    CargarDatosFactura(NumFactura,NumSerie,ref Comprobante, ref InfoXML,false,TipoComprobante);
+                    CargarDatosFactura(NumFactura,NumSerie,ref Comprobante, ref RefID,false,TipoComprobante);
                     // The issue address is rebuilt only when calle, colonia, municipio and estado
                     // are all null. codigoPostal and localidad are not checked. An address with
                     // only one of the four set is kept as it is.
@@ -72,12 +72,12 @@ namespace x
                     RFC = Comprobante.Emisor.rfc.ToString().Trim();
                     // The folio is padded to 8 digits for the file name. For example, folio "123"
                     // becomes "00000123", while a folio longer than 8 digits is kept whole.
-                    Tick = Comprobante.folio.ToString().Trim().PadLeft(8, '0');
+                    FolioArchivo = Comprobante.folio.ToString().Trim().PadLeft(8, '0');
                     RFCReceptor = Comprobante.Receptor.rfc.ToString().Trim();
                 }
                 else
                 {
-                    CargarDatosFacturai(NumFactura,NumSerie,ref Comprobantei, ref InfoXML,false, TipoComprobante);
+                    CargarDatosFacturai(NumFactura,NumSerie,ref Comprobantei, ref RefID,false, TipoComprobante);
                     if (Comprobantei.Emisor.ExpedidoEn.calle == null && Comprobantei.Emisor.ExpedidoEn.colonia == null && Comprobantei.Emisor.ExpedidoEn.municipio == null && Comprobantei.Emisor.ExpedidoEn.estado == null)
                     {
                         Comprobantei.Emisor.ExpedidoEn = new CFDi.t_Ubicacion();
@@ -105,7 +105,7 @@ namespace x
                     }
                     Comprobantei.sello = ModuloSeguridad.FirmarCadenaOriginal(Cadenaoriginal, s.RutaKEY, s.PassKEY, Comprobantei.fecha);
                     RFC = Comprobantei.Emisor.rfc.ToString().Trim();
-                    Tick = Comprobantei.folio.ToString().Trim().PadLeft(8, '0');
+                    FolioArchivo = Comprobantei.folio.ToString().Trim().PadLeft(8, '0');
                     RFCReceptor = Comprobantei.Receptor.rfc.ToString().Trim();
                 }
                 // Only one of the two models was signed, so the other still has its default sello.
@@ -128,7 +128,7 @@ namespace x
                 // The name has the form RFC_Sserie_folio_RFCReceptor. For example, emitter
                 // AAA010101AAA, series A, folio 123 and receiver XAXX010101000 give
                 // "AAA010101AAA_SA_00000123_XAXX010101000".
-                NombreArchivo = RFC + "_" + serie + "_" + Tick + "_" + RFCReceptor;
+                NombreArchivo = RFC + "_" + serie + "_" + FolioArchivo + "_" + RFCReceptor;
                 // Every '&' in the RFCs becomes 'Y' so the name has no ampersand.
                 NombreArchivo = NombreArchivo.Replace('&', 'Y');
                 string Archivo;
@@ -339,15 +339,15 @@ namespace x
             ComprobanteEnTicket = ComprobanteEnTicket + CR;
 
 
-            string InfoXML = ""; 
+            string CadenaOriginal = ""; 
             // The original string is rebuilt here only for printing. It is not compared with what
             // was signed.
-            CargarCadenaOriginalVellaro(Comprobante, ref InfoXML);
+            CargarCadenaOriginalVellaro(Comprobante, ref CadenaOriginal);
             
                         
             // The "Cadena Original:" label comes right after the Separador sequence.
             ComprobanteEnTicket = ComprobanteEnTicket + "" + Separador + NegritasON + Izquierda("Cadena Original:", Longitud) + CR;
-            ComprobanteEnTicket = ComprobanteEnTicket + NegritasOFF + Izquierda(InfoXML, Longitud) + CR;
+            ComprobanteEnTicket = ComprobanteEnTicket + NegritasOFF + Izquierda(CadenaOriginal, Longitud) + CR;
             ComprobanteEnTicket = ComprobanteEnTicket + NegritasON + Izquierda("Sello Digital:", Longitud) + CR;
             ComprobanteEnTicket = ComprobanteEnTicket + NegritasOFF + Izquierda(Comprobante.sello, Longitud) + CR;
 
@@ -461,8 +461,8 @@ namespace x
             // uses it.
             ObtenerTimbreComprobante(Comprobante, ref timbre);
 
-            string InfoXML = "";
-            CargarCadenaOriginalTFD(timbre, ref InfoXML);
+            string CadenaOriginal = "";
+            CargarCadenaOriginalTFD(timbre, ref CadenaOriginal);
 
             ComprobanteEnTicket = ComprobanteEnTicket + AmpliarON + Centrar("                    " + Configuracion.BD.ToUpper() + "                    ", Longitud) + CR;
             ComprobanteEnTicket = ComprobanteEnTicket + AmpliarOFF + CR;
@@ -525,7 +525,7 @@ namespace x
             ComprobanteEnTicket = ComprobanteEnTicket + NegritasON + Izquierda("Cadena Original del Complemento de", Longitud) + CR;
             ComprobanteEnTicket = ComprobanteEnTicket + NegritasON + Izquierda("certificacion digital:", Longitud) + CR;
             // This is the stamp's original string built above, not the invoice's.
-            ComprobanteEnTicket = ComprobanteEnTicket + NegritasOFF + Izquierda(InfoXML, Longitud) + CR;
+            ComprobanteEnTicket = ComprobanteEnTicket + NegritasOFF + Izquierda(CadenaOriginal, Longitud) + CR;
 
             ComprobanteEnTicket = ComprobanteEnTicket + NegritasON + Izquierda("Sello Digital:", Longitud) + CR;
             ComprobanteEnTicket = ComprobanteEnTicket + NegritasOFF + Izquierda(Comprobante.sello, Longitud) + CR;

@@ -366,23 +366,23 @@ namespace x
                            "   </table></body></html>";
                         // The HTML is sent only as an alternate view so the cid: images resolve
                         // against the linked resources.
-                        var plainView = AlternateView.CreateAlternateViewFromString(htmlBody, null, "text/html");
+                        var htmlView = AlternateView.CreateAlternateViewFromString(htmlBody, null, "text/html");
 
                         // Each ContentId must equal a cid: name in the HTML above. Indexes 0 to 4
                         // follow the order of the Add calls, so reordering the Adds means
                         // reassigning the indexes. A missing gif in RutaAplicacion throws and ends
                         // in the outer catch.
-                        plainView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\LogoEmail.gif", "image/gif"));
-                        plainView.LinkedResources[0].ContentId = "logo"; 
-                        plainView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\redondeo2.gif", "image/gif"));
-                        plainView.LinkedResources[1].ContentId = "redondeo2";
-                        plainView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\redondeo.gif", "image/gif"));
-                        plainView.LinkedResources[2].ContentId = "redondeo";
-                        plainView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\lateral2.gif", "image/gif"));
-                        plainView.LinkedResources[3].ContentId = "lateral2";
-                        plainView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\lateral.gif", "image/gif"));
-                        plainView.LinkedResources[4].ContentId = "lateral";
-                        Mensaje.AlternateViews.Add(plainView);
+                        htmlView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\LogoEmail.gif", "image/gif"));
+                        htmlView.LinkedResources[0].ContentId = "logo"; 
+                        htmlView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\redondeo2.gif", "image/gif"));
+                        htmlView.LinkedResources[1].ContentId = "redondeo2";
+                        htmlView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\redondeo.gif", "image/gif"));
+                        htmlView.LinkedResources[2].ContentId = "redondeo";
+                        htmlView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\lateral2.gif", "image/gif"));
+                        htmlView.LinkedResources[3].ContentId = "lateral2";
+                        htmlView.LinkedResources.Add(new LinkedResource(Configuracion.RutaAplicacion + "\\lateral.gif", "image/gif"));
+                        htmlView.LinkedResources[4].ContentId = "lateral";
+                        Mensaje.AlternateViews.Add(htmlView);
                         if (ArchivoPDF.Trim() != "") Mensaje.Attachments.Add(new Attachment(ArchivoPDF));
                         if (ArchivoXML.Trim() != "") Mensaje.Attachments.Add(new Attachment(ArchivoXML));
                         // This fixed file must already exist whenever AdjuntarReporte is true, or
@@ -441,8 +441,8 @@ namespace x
                             foreach (Attachment Adjunto in Mensaje.Attachments) Adjunto.Dispose();
                             Mensaje.Dispose();
                             Mensaje = null;
-                            plainView.Dispose();
-                            plainView = null;
+                            htmlView.Dispose();
+                            htmlView = null;
                             smtpClient = null;
                         }
                     }
@@ -643,8 +643,8 @@ namespace x
                     objConn.Open();
                 }
 
-                SqlDataReader drTransaccionesPendientes = objCmd.ExecuteReader();
-                drTransaccionesPendientes.Close();
+                SqlDataReader drFacturasConError = objCmd.ExecuteReader();
+                drFacturasConError.Close();
             }
             catch (Exception ex)
             {                
