@@ -1,6 +1,6 @@
 // CFDI 3.2 model (http://www.sat.gob.mx/cfd/3) in the style of xsd.exe output, with only the members
 // the code uses. ComprobanteImpuestosRetencionImpuesto and ComprobanteTipoDeComprobante are declared
-// in NominaVersion12Signer.cs.
+// in DelegatesAndEnums.cs.
 namespace CFDi {
     using System.Xml.Serialization;
     
